@@ -1,0 +1,20 @@
+using System;
+using RenbeNex.Contracts;
+
+namespace SelmeNex.Domain.Interfaces.Remote
+{
+    public class SecondaryRemoteInfoMsg : IValidServiceMessage, IServiceMessage
+    {
+        public SecondaryRemoteInfoMsg()
+        {
+        }
+
+        public string IpAddress { get; set; }
+        public bool IsPromoted { get; set; }
+        /// <summary>
+        /// Ack is a reply callback and stays null unless assigned.
+        /// </summary>
+        public Action<object> Ack { get; set; }
+
+    }
+}

@@ -1,0 +1,91 @@
+using System;
+using System.Threading.Tasks;
+using CefSharp;
+using SelmeNex.Domain.Interfaces;
+
+internal interface IBrowserBridge2
+{
+    /// <summary>
+    /// Sends through the given browser host.
+    /// </summary>
+    void SendMessage(IBrowserHost host);
+    void SetFlag(bool flag);
+    void SendText(string text);
+    void SetValue(string value);
+    /// <summary>
+    /// This observes the values pushed with SetValue.
+    /// </summary>
+    IObservable<string> GetValues();
+}
+
+internal interface IBrowserFactory
+{
+    /// <summary>
+    /// requestHandler is passed to CefSharp to intercept the browser's requests.
+    /// </summary>
+    IBrowserBridge2 CreateBrowser(string url, string title, IRequestHandler requestHandler);
+}
+
+public interface IApiHost
+{
+    void RegisterApi(IBrowserBridge api);
+    void RegisterHandler(IApiHandler handler);
+    /// <summary>
+    /// Arguments and results are JSON strings, routed by API name to a registered handler.
+    /// </summary>
+    Task<string> CallApiAsync(string name, string json);
+    void AddEventHandler(EventHandler handler);
+    void RemoveEventHandler(EventHandler handler);
+    /// <summary>
+    /// Runs the delegate through the host, as IDelegateInvoker does.
+    /// </summary>
+    object InvokeDelegate(Delegate method);
+    void SetEnabled(bool enabled);
+    /// <summary>
+    /// Streams the output of one named API; ObserveEvents streams all events.
+    /// </summary>
+    IObservable<string> ObserveApi(string name);
+    IObservable<string> ObserveEvents();
+}
+
+public interface IApiHostFactory
+{
+    IApiHost Create(string url, string title);
+}
+
+internal interface IBatteryMonitor
+{
+    /// <summary>
+    /// Handlers receive each BatteryStatus change; GetBatteryStatus reads the current value.
+    /// </summary>
+    void AddBatteryHandler(EventHandler<BatteryStatus> handler);
+    void RemoveBatteryHandler(EventHandler<BatteryStatus> handler);
+    BatteryStatus GetBatteryStatus();
+}
+
+public interface IMessageSink
+{
+    void Receive(BoolValue value);
+}
+
+internal interface IDelegateInvoker
+{
+    object InvokeDelegate(Delegate method);
+}
+
+internal interface IStringEvents
+{
+    void AddStringHandler(EventHandler<string> handler);
+    void RemoveStringHandler(EventHandler<string> handler);
+}
+
+internal interface IToggleState
+{
+    bool IsEnabled();
+    void SetEnabled(bool enabled);
+    void SetItems(IDeviceItem[] items);
+    /// <summary>
+    /// SetItems and LoadItems both take device items; their difference lies in the implementation.
+    /// </summary>
+    void LoadItems(IDeviceItem[] items);
+}

@@ -1,0 +1,218 @@
+using System;
+using System.Reactive.Linq;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using SelmeNex.Domain.Interfaces;
+
+
+internal sealed class IChromeHost : IApiHost
+{
+	private readonly IBrowserBridge2 browser;
+
+	private IBrowserBridge bridge;
+
+	private EventHandler started;
+
+	private EventHandler stopped;
+
+	private readonly global::System.Collections.Generic.Dictionary<string, IApiHandler> handlers = new global::System.Collections.Generic.Dictionary<string, IApiHandler>();
+
+	public IChromeHost(IBrowserBridge2 browser)
+	{
+		this.browser = browser;
+	}
+
+	/// <summary>
+	/// Singleline lets "." match newlines, so multi-line API strings still match.
+	/// </summary>
+	private static readonly global::System.Text.RegularExpressions.Regex ApiPattern = new global::System.Text.RegularExpressions.Regex(ResourceStrings2.awt(1517534149), global::System.Text.RegularExpressions.RegexOptions.Compiled | global::System.Text.RegularExpressions.RegexOptions.Singleline);
+
+	public void RegisterApi(IBrowserBridge bridge)
+	{
+		this.bridge = bridge;
+	}
+
+	public void SendRequest(IBrowserHost message)
+	{
+		this.browser.SendMessage(message);
+	}
+
+	public void AddStartedListener(EventHandler handler)
+	{
+		// Lock-free add: if another thread replaced the delegate between the read and
+		// CompareExchange, the loop retries with the newer value.
+		EventHandler eventHandler = this.started;
+		EventHandler eventHandler2;
+		do
+		{
+			eventHandler2 = eventHandler;
+			EventHandler value = (EventHandler)global::System.Delegate.Combine(eventHandler2, handler);
+			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, eventHandler2);
+		}
+		while (eventHandler != eventHandler2);
+	}
+
+	public void RemoveStartedListener(EventHandler handler)
+	{
+		EventHandler eventHandler = this.started;
+		EventHandler eventHandler2;
+		do
+		{
+			eventHandler2 = eventHandler;
+			EventHandler value = (EventHandler)global::System.Delegate.Remove(eventHandler2, handler);
+			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, eventHandler2);
+		}
+		while (eventHandler != eventHandler2);
+	}
+
+	public void AddEventHandler(EventHandler handler)
+	{
+		EventHandler eventHandler = this.stopped;
+		EventHandler eventHandler2;
+		do
+		{
+			eventHandler2 = eventHandler;
+			EventHandler value = (EventHandler)global::System.Delegate.Combine(eventHandler2, handler);
+			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, eventHandler2);
+		}
+		while (eventHandler != eventHandler2);
+	}
+
+	public void RemoveEventHandler(EventHandler handler)
+	{
+		EventHandler eventHandler = this.stopped;
+		EventHandler eventHandler2;
+		do
+		{
+			eventHandler2 = eventHandler;
+			EventHandler value = (EventHandler)global::System.Delegate.Remove(eventHandler2, handler);
+			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, eventHandler2);
+		}
+		while (eventHandler != eventHandler2);
+	}
+
+	public global::System.IObservable<string> MessageStream()
+	{
+		return this.browser.MessageStream();
+	}
+
+	public Control BrowserControl()
+	{
+		return this.browser.BrowserControl();
+	}
+
+	public object InvokeDelegate(Delegate method)
+	{
+		// With a control, the call is marshalled to its UI thread and blocks until done. Without
+		// one, it runs on the caller's thread.
+		Control control = this.BrowserControl();
+		if (control != null)
+		{
+			return control.Invoke(method);
+		}
+		return method.DynamicInvoke(global::System.Array.Empty<object>());
+	}
+
+	public void Reload()
+	{
+		this.browser.Reload();
+	}
+
+	public void SetEnabled(bool enabled)
+	{
+		this.browser.SetFlag(enabled);
+	}
+
+	public global::System.IObservable<string> ObserveApi(string text)
+	{
+		this.browser.SendText(text);
+		// The text is sent before anyone subscribes. The returned sequence skips the first message
+		// seen after subscription and completes with the second.
+		return Observable.FirstAsync(Observable.Skip(this.browser.MessageStream(), 1));
+	}
+
+	public global::System.IObservable<string> ObserveEvents()
+	{
+		return this.browser.GetValues();
+	}
+
+	public global::System.IObservable<bool> ObserveState()
+	{
+		return this.browser.ObserveState();
+	}
+
+	public void OnStarted()
+	{
+		this.started?.Invoke(this, EventArgs.Empty);
+	}
+
+	public string GetSnapshot()
+	{
+		// Result blocks the calling thread until the handler finishes, and a handler failure
+		// surfaces as an AggregateException.
+		return this.CallApiAsync(ResourceStrings2.awt(1517534189), null).Result;
+	}
+
+	public string GetLatest()
+	{
+		return this.CallApiAsync(ResourceStrings2.awt(1517533709), null).Result;
+	}
+
+	public void OnStopped()
+	{
+		this.stopped?.Invoke(this, EventArgs.Empty);
+	}
+
+	public void RegisterHandler(IApiHandler handler)
+	{
+		if (handler == null)
+		{
+			throw new ArgumentNullException(ResourceStrings2.awt(1517533743));
+		}
+		// Dictionary.Add throws on a duplicate API name. In that case the handler's event is never
+		// subscribed.
+		this.handlers.Add(handler.GetApiName(), handler);
+		handler.AddHandler(new EventHandler<ApiHandlerEventArgs>(OnHandlerEvent));
+	}
+
+	internal void RaiseStarted()
+	{
+		this.started?.Invoke(this, EventArgs.Empty);
+	}
+
+	internal void RaiseStopped()
+	{
+		this.stopped?.Invoke(this, EventArgs.Empty);
+	}
+
+	public global::System.Threading.Tasks.Task<string> CallApiAsync(string api, string argsJson)
+	{
+		// A null api is matched as an empty string, so it yields a faulted task instead of a
+		// NullReferenceException.
+		global::System.Text.RegularExpressions.Match match = IChromeHost.ApiPattern.Match(api ?? string.Empty);
+		if (!match.Success)
+		{
+			// Routing failures come back as faulted tasks, not thrown exceptions, so callers only
+			// see them when they await or read Result.
+			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533778) + api + ResourceStrings2.awt(1517525529)));
+		}
+		string apiName = match.Groups[ResourceStrings2.awt(1517533816)].Value;
+		string methodName = match.Groups[ResourceStrings2.awt(1517533802)].Value;
+		if (!this.handlers.TryGetValue(apiName, out var handler))
+		{
+			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533864)));
+		}
+		if (!handler.HasApi(methodName))
+		{
+			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533890) + methodName + ResourceStrings2.awt(1517525529)));
+		}
+		return handler.InvokeApiAsync(methodName, argsJson);
+	}
+
+	private void OnHandlerEvent(object sender, ApiHandlerEventArgs e)
+	{
+		// RegisterApi must run before any registered handler raises an event, or bridge is null
+		// here. The sender must be the IApiHandler itself.
+		this.bridge.Publish(((IApiHandler)sender).GetApiName(), e.EventName, e.ArgsJson);
+	}
+}

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+internal interface IHttpClientProvider
+{
+    /// <summary>
+    /// This hands out a shared HttpClient rather than creating one per request.
+    /// </summary>
+    HttpClient GetHttpClient();
+}

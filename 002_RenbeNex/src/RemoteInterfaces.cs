@@ -1,0 +1,74 @@
+using System;
+using System.Threading.Tasks;
+using SelmeNex.Domain.Interfaces.Remote;
+using Quobject.SocketIoClientDotNet.Client;
+
+internal interface IRemoteService
+{
+    /// <summary>
+    /// target names the peer that receives the package; the async overload instead reports whether
+    /// the run succeeded.
+    /// </summary>
+    void RunTestPackage(TestPackage package, string target);
+    void SetResult(bool result);
+    Task<bool> RunTestPackageAsync(TestPackage package);
+    Task<bool> LockDownBrowserAsync(LockDownBrowserMsg message);
+    Task<bool> SendSecondaryInfoAsync(SecondaryRemoteInfoMsg message, string target);
+    void SendMessageText(string message);
+    void SendMessage(IStreamSession session);
+    /// <summary>
+    /// Connect and Disconnect govern the socket that every send method uses.
+    /// </summary>
+    void Connect(string url);
+    void Disconnect();
+}
+
+internal interface ISerializer
+{
+    byte[] Serialize<T>(T value);
+    T Deserialize<T>(byte[] data);
+    /// <summary>
+    /// Maps a type name received over the wire back to a CLR type for Deserialize.
+    /// </summary>
+    Type ResolveType(string typeName);
+}
+
+internal interface IHasSerializer
+{
+    ISerializer GetSerializer();
+}
+
+internal interface ISocketBase
+{
+    /// <summary>
+    /// This handler receives an ack object so it can answer the sender.
+    /// </summary>
+    void OnAck(string eventName, Action<IAck, object> handler);
+    void EmitAck(string eventName, IAck ack, object[] args);
+    void Close();
+}
+
+internal interface ISocketClient : ISocketBase
+{
+    void On(string eventName, Action handler);
+    void On(string eventName, Action<object> handler);
+    void Emit(string eventName, object[] args);
+    void Open();
+}
+
+internal interface ISocketFactory
+{
+    /// <summary>
+    /// The socket is created with the Socket.IO client options; Open must be called on it before
+    /// use.
+    /// </summary>
+    ISocketClient CreateSocket(string uri, IO.Options options);
+}
+
+internal interface IUrlResolver
+{
+    /// <summary>
+    /// Returns a value at once and also reports the resolved URL through onResolved.
+    /// </summary>
+    string Resolve(string url, Action<string> onResolved);
+}

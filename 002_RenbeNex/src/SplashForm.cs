@@ -1,0 +1,58 @@
+using System.Reactive.Linq;
+using System;
+using System.Windows.Forms;
+
+public sealed partial class SplashForm : Form, IForm, IDownloadSession
+{
+    #region Methods
+    public SplashForm()
+    {
+        InitializeComponent();
+        // The designer sets 0.5; this makes the window fully opaque.
+        Opacity = 1;
+        TopMost = true;
+        ShowInTaskbar = false;
+    }
+
+    // Display a notification in the bottom right
+    public void Connect(string message)
+    {
+        lblSummary.Text = String.Format(ResourceStrings3.GetThirdString(), message);
+    }
+
+    // Display a notification and run the action, keeping it visible for at least the given duration (0.3 seconds by default)
+    public void ConnectWithTimeout(string subject, string operation = null, Action action = null, TimeSpan? duration = null)
+    {
+        var start = DateTime.Now;
+        var expiry = start + (duration ?? TimeSpan.FromSeconds(0.3));
+
+        lblDetail.Text = subject;
+        // Pump messages so the new step text paints before the action blocks the UI thread.
+        Application.DoEvents();
+
+        try
+        {
+            if (action != null)
+            {
+                var tweakValue = action;
+                tweakValue();
+            }
+        }
+        catch (Exception err)
+        {
+            // Show the failure notice and pump once so it is painted before the exception unwinds
+            // the caller.
+            lblDetail.Text = ResourceStrings3.GetSecondString();
+            Application.DoEvents();
+
+            throw new Exception(String.Format(ResourceStrings3.GetFirstString(), operation, err.Message), err);
+        }
+        // Busy-waits for the rest of the minimum time, pumping messages so the window keeps
+        // repainting; a step that already took longer than the duration skips this loop.
+        while (DateTime.Now < expiry)
+        {
+            Application.DoEvents();
+        }
+    }
+    #endregion
+}

@@ -1,0 +1,71 @@
+using System.Diagnostics;
+using System.Linq;
+using System.Reactive.Disposables;
+using System.Reflection;
+using System.Windows.Forms;
+using SelmeNex.Domain.Interfaces.Remote;
+
+internal sealed class ConnectionWatchdog : IRefreshable
+{
+    private readonly ISocketConnection _remote;
+    private readonly DeviceInfoProvider _appConfiguration;
+    private readonly IProcessStarter _environment;
+
+    public ConnectionWatchdog(ISocketConnection remote, DeviceInfoProvider appConfiguration, IProcessStarter environment)
+    {
+        _remote = remote;
+        _appConfiguration = appConfiguration;
+        _environment = environment;
+    }
+
+    /// <summary>
+    /// Relaunches the current executable with the same arguments plus "-i"; the current process is
+    /// left running.
+    /// </summary>
+    public void StartInForrgoundMode()
+    {
+        var processInfo = _environment.CurrentProcess().StartInfo;
+        processInfo.FileName = Application.ExecutablePath;
+        // Skip(1) drops the executable path that GetCommandLineArgs returns as its first element.
+        processInfo.Arguments = string.Join(" ", _environment.GetCommandLineArgs().Skip(1).Concat(new[] { "-i" }));
+
+        // Invoked through reflection because the method is non-public; the null-conditional call
+        // means nothing happens if it does not exist.
+        typeof(Application)
+            .GetMethod("UseVisualStyles", BindingFlags.NonPublic | BindingFlags.Static)
+            ?.Invoke(null, null);
+
+        _environment.StartProcess(processInfo);
+    }
+
+    public void LaunchHidden()
+    {
+        // Reuses the current process StartInfo, so other settings already on it carry over into
+        // the hidden launch.
+        var processInfo = _environment.CurrentProcess().StartInfo;
+        processInfo.CreateNoWindow = true;
+        // CreateNoWindow only takes effect when UseShellExecute is false.
+        processInfo.UseShellExecute = false;
+        processInfo.WindowStyle = ProcessWindowStyle.Hidden;
+        // A relative file name, so it resolves against the working directory rather than the
+        // executable path.
+        processInfo.FileName = "privaLioService.exe";
+        _environment.StartProcess(processInfo);
+    }
+
+    /// <summary>
+    /// When disconnected, only local config decides; when connected, cleaning also needs no test to
+    /// be active.
+    /// </summary>
+    public bool ShouldClean()
+    {
+        if (_remote.IsConnected == false)
+        {
+            "Remote is not connected ignoring".LogInfo();
+            return _appConfiguration.Config().ShouldClean;
+        }
+
+        // Blocks on Result, so a remote call that hangs blocks the caller too.
+        return _remote.TestIsActive().Result == false && _appConfiguration.Config().ShouldClean;
+    }
+}

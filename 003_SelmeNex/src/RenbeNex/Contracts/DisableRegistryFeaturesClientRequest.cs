@@ -1,0 +1,3 @@
+namespace RenbeNex.Contracts {
+    internal class DisableRegistryFeaturesClientRequest: IDataContract {}
+}
