@@ -115,9 +115,10 @@ internal sealed class AppSettingsService : FeedBase
     {
         // The store is written only when the value parses as a nullable bool. Null or unparseable
         // input leaves it unchanged. Either way, the current stored flag is returned serialized.
-        if (StringParser.Deserialize<bool?>(value ?? string.Empty).HasValue)
-            m_KeyValueStore.Receive(new BoolValue(true));
-        return StringParser.Serialize<BoolValue>(m_KeyValueStore.Receive());
+        var kioskMode = JsonHelper.FromJson<bool?>(value ?? string.Empty);
+        if (kioskMode.HasValue)
+            m_KeyValueStore.Receive(new BoolValue(kioskMode.Value));
+        return JsonHelper.ToJson<BoolValue>(m_KeyValueStore.Receive());
     }
 
     private sealed class DeviceIdentity
@@ -130,6 +131,10 @@ internal sealed class AppSettingsService : FeedBase
             m_DeviceId = deviceId;
             m_DeviceName = deviceName;
         }
+
+        public string? DeviceId => m_DeviceId;
+
+        public string? DeviceName => m_DeviceName;
     }
 
     private sealed class AppVersionRequest

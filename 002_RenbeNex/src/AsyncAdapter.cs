@@ -30,8 +30,8 @@ internal sealed class AsyncAdapter<T> : DelegateHandler
     private static Func<string, Task<string>> ToActionAsync(Func<Task<T>> f,
         Func<T, string> result)
     {
-        // Without a formatter, results are turned into text by StringParser.Stringify.
-        result = result ?? new Func<T, string>(StringParser.Stringify<T>);
+        // Without a formatter, results are turned into text by JsonHelper.ToJson.
+        result = result ?? new Func<T, string>(JsonHelper.ToJson<T>);
 
         async Task<string> Action(string x)
         {
@@ -45,7 +45,7 @@ internal sealed class AsyncAdapter<T> : DelegateHandler
 
     private static Func<string, Task<string>> ToActionAsync(Func<string, Task<T>> f, Func<T, string> result)
     {
-        result = result ?? new Func<T, string>(StringParser.Stringify<T>);
+        result = result ?? new Func<T, string>(JsonHelper.ToJson<T>);
 
         async Task<string> Action(string x)
         {

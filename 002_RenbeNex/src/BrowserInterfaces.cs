@@ -16,6 +16,10 @@ internal interface IBrowserBridge2
     /// This observes the values pushed with SetValue.
     /// </summary>
     IObservable<string> GetValues();
+    IObservable<string> MessageStream();
+    System.Windows.Forms.Control BrowserControl();
+    void Reload();
+    IObservable<bool> ObserveState();
 }
 
 internal interface IBrowserFactory
@@ -53,7 +57,7 @@ public interface IApiHostFactory
     IApiHost Create(string url, string title);
 }
 
-internal interface IBatteryMonitor
+internal partial interface IBatteryMonitor
 {
     /// <summary>
     /// Handlers receive each BatteryStatus change; GetBatteryStatus reads the current value.
@@ -66,6 +70,7 @@ internal interface IBatteryMonitor
 public interface IMessageSink
 {
     void Receive(BoolValue value);
+    BoolValue Receive();
 }
 
 internal interface IDelegateInvoker
@@ -77,6 +82,10 @@ internal interface IStringEvents
 {
     void AddStringHandler(EventHandler<string> handler);
     void RemoveStringHandler(EventHandler<string> handler);
+    KeyboardLayout[] GetLayouts();
+    KeyboardLayout GetLayout(string id);
+    string GetCurrentLayoutId();
+    bool ActivateLayout(string id);
 }
 
 internal interface IToggleState
@@ -88,4 +97,27 @@ internal interface IToggleState
     /// SetItems and LoadItems both take device items; their difference lies in the implementation.
     /// </summary>
     void LoadItems(IDeviceItem[] items);
+}
+
+/// <summary>
+/// Hands an API's event to the page: api and eventName name it, argsJson carries its arguments.
+/// </summary>
+public interface IBrowserBridge
+{
+    void Publish(string api, string eventName, string argsJson);
+}
+
+/// <summary>
+/// The page's side of the host: what the page calls (IBrowserHost) and what it is told (IBrowserBridge).
+/// </summary>
+internal interface IHostBridge { }
+
+internal interface IBrowserEvents { }
+
+/// <summary>
+/// Configure gives the device identity that a download request carries.
+/// </summary>
+internal interface IDownloader
+{
+    ITestPackageInfo Configure();
 }

@@ -3,7 +3,7 @@ using StructureMap;
 
 internal abstract class ContainerRegistry : Registry, IContainerHost
 {
-    public abstract string GetName { get; }
+    public abstract string GetName();
     public abstract void Configure(IRegistry ioC);
     public abstract IDisposable Bootstrap(IContainer container, bool useStandardInput, bool disableKeyboardClipboardMonitoring);
     public abstract void Register(IFormFactory formFactory, IForm form);

@@ -33,7 +33,7 @@ internal interface IRemoteCheck
 
 internal interface IDeviceEvents
 {
-    IObservable<IDiscoveredEvent> GetEvents();
+    IObservable<PipeMessage> GetEvents();
     /// <summary>
     /// Events are filtered to one device id.
     /// </summary>

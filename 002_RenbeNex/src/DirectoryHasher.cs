@@ -147,7 +147,7 @@ internal sealed class DirectoryHasher : IUrlResolver
 	{
 	}
 
-	public string __neaa4d7edad6664179f85e8ba(string directory = null, Action<string> progress = null)
+	public string Resolve(string directory = null, Action<string> progress = null)
 	{
 		HashContext context = new HashContext
 		{

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using StructureMap;
 
-public interface IForm : IDisposable
+public partial interface IForm : IDisposable
 {
     void Show();
     /// <summary>
@@ -35,7 +35,7 @@ internal interface IModalForm : IDisposable, IForm
     bool ShowModal();
 }
 
-public interface IFormFactory
+public partial interface IFormFactory
 {
     TForm CreateForm<TForm>() where TForm : IForm;
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using SelmeNex.Domain.Interfaces;
 
-public interface IApiHandler
+public partial interface IApiHandler
 {
     void AddHandler(EventHandler<ApiHandlerEventArgs> handler);
     void RemoveHandler(EventHandler<ApiHandlerEventArgs> handler);

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using SelmeNex.Domain.Interfaces;
 
 
-internal sealed class IChromeHost : IApiHost
+internal sealed class IChromeHost : IApiHost, IDelegateInvoker
 {
 	private readonly IBrowserBridge2 browser;
 

@@ -1,6 +1,6 @@
 using System.Net.Http;
 
-internal interface IHttpClientProvider
+internal partial interface IHttpClientProvider
 {
     /// <summary>
     /// This hands out a shared HttpClient rather than creating one per request.

@@ -45,23 +45,23 @@ internal sealed class KeyboardLayoutFeed : FeedBase
 
     private KeyboardLayout[] Contents()
     {
-        return source.CurrentFormats();
+        return source.GetLayouts();
     }
 
     private KeyboardLayout Content(string format)
     {
-        return source.Get(format);
+        return source.GetLayout(format);
     }
 
     private string ContentRaw()
     {
-        return source.Raw();
+        return source.GetCurrentLayoutId();
     }
 
     private bool Exists(string format)
     {
         // Unlike the other entries, Exists runs through the invoker, and its result is cast back
         // to bool.
-        return (bool)invoker.InvokeDelegate(new Func<bool>(() => source.Exists(format)));
+        return (bool)invoker.InvokeDelegate(new Func<bool>(() => source.ActivateLayout(format)));
     }
 }

@@ -16,7 +16,7 @@ internal interface IFileWriter : IDisposable
     void WriteText(string text);
 }
 
-internal interface IStartable
+internal partial interface IStartable
 {
     void Start();
 }

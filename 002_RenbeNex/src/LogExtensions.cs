@@ -12,26 +12,25 @@ internal static class LogExtensions
 
     static LogExtensions()
     {
-        InfoLogger = message => Trace.WriteLine(message);
-        // Only the message is traced; the exception object is dropped, though LogError has already
-        // put its text into the message.
-        ErrorLogger = (message, exception) => Trace.WriteLine(message);
+        // Both reach the writers of Log, so a log scope also receives these messages.
+        InfoLogger = message => Log.InfoWriter(message);
+        ErrorLogger = (message, exception) => Log.ErrorWriter(message, exception);
     }
 
-    public static string LogDebug(this string message)
+    public static string LogDebug(string message)
     {
         InfoLogger(ResourceStrings2.Get(1517525132) + message);
         // Each method returns its input (or the composed text) so calls can be chained inline.
         return message;
     }
 
-    public static string LogInfo(this string message)
+    public static string LogInfo(string message)
     {
         InfoLogger(ResourceStrings2.Get(1517525182) + message);
         return message;
     }
 
-    public static string LogError(this string message, Exception exception)
+    public static string LogError(string message, Exception exception)
     {
         var text = ResourceStrings2.Get(1517525153)
                    + message

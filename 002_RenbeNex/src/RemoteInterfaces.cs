@@ -15,7 +15,7 @@ internal interface IRemoteService
     Task<bool> LockDownBrowserAsync(LockDownBrowserMsg message);
     Task<bool> SendSecondaryInfoAsync(SecondaryRemoteInfoMsg message, string target);
     void SendMessageText(string message);
-    void SendMessage(IStreamSession session);
+    void SendMessage(ISocketSubscription session);
     /// <summary>
     /// Connect and Disconnect govern the socket that every send method uses.
     /// </summary>
@@ -48,7 +48,7 @@ internal interface ISocketBase
     void Close();
 }
 
-internal interface ISocketClient : ISocketBase
+internal partial interface ISocketClient : ISocketBase
 {
     void On(string eventName, Action handler);
     void On(string eventName, Action<object> handler);

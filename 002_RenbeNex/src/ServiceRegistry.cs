@@ -36,6 +36,31 @@ internal sealed class ServiceRegistry : ContainerRegistry
         registry.For<IBrowserFactory>()
             .Use<BrowserFactory>()
             .Singleton();
+
+        // The settings, the shared flag and what the page and the remote client run on.
+        registry.For<AppConfigRepository>().Singleton();
+        registry.For<IConfigMarker>().Use(c => c.GetInstance<AppConfigRepository>());
+        registry.For<DeviceInfoProvider>().Singleton();
+        registry.For<StateStore>().Singleton();
+        registry.For<IRemoteSettingsProvider>().Use(c => c.GetInstance<StateStore>());
+        registry.For<LockFlag>().Singleton();
+        registry.For<IMessageSink>().Use(c => c.GetInstance<LockFlag>());
+        registry.For<IObservableValue>().Use(c => c.GetInstance<LockFlag>());
+        registry.For<SettingNotifier>().Singleton();
+        registry.For<IStringSetting>().Use(c => c.GetInstance<SettingNotifier>());
+        registry.For<IVersionInfo>().Use<AssemblyVersionInfo>().Singleton();
+        registry.For<IBatteryMonitor>().Use<PowerStatusMonitor>().SelectConstructor(() => new PowerStatusMonitor()).Singleton();
+        registry.For<ICredentialsValidator>().Use<ProxyCredentials>().Singleton();
+        registry.For<IUrlResolver>().Use<DirectoryHasher>().Singleton();
+        registry.For<System.Net.Http.HttpClient>().Use(c => new System.Net.Http.HttpClient()).Singleton();
+        registry.For<IHttpClientProvider>().Use<HttpClientProvider>().Singleton();
+        registry.For<PackageDownloader>().Singleton();
+        registry.For<IPackageDownloader>().Use(c => c.GetInstance<PackageDownloader>());
+        registry.For<IDownloader>().Use(c => c.GetInstance<PackageDownloader>());
+        registry.For<IProcessStarter>().Use<ProcessProvider>();
+        registry.For<RemoteSession>().Singleton();
+        registry.For<IRemoteSession>().Use(c => c.GetInstance<RemoteSession>());
+        registry.For<ConnectionCoordinator>().Singleton();
     }
 
     public override IDisposable Bootstrap(IContainer container, bool quiet, bool standalone)

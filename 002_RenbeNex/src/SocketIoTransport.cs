@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 /// Carries remote calls over Socket.IO, except messages whose action matches the tooltip label,
 /// which go over HTTP.
 /// </summary>
-internal sealed class SocketIoTransport : IDisposable, IStreamSession
+internal sealed class SocketIoTransport : IDisposable, ISocketSubscription
 {
     private readonly ISocketBase socket;
     private readonly IHttpClientProvider httpFactory;
@@ -27,14 +27,14 @@ internal sealed class SocketIoTransport : IDisposable, IStreamSession
         this.httpFactory = httpFactory;
     }
 
-    public IObservable<IRemoteCallable> Observe(string type)
+    public IObservable<IEmitContext> Observe(string type)
     {
-        return ReactiveExtensions.CreateObservable<IRemoteCallable>(
+        return ReactiveExtensions.CreateObservable<IEmitContext>(
             observer =>
             {
                 socket.OnAck(
                     type,
-                    message => observer.OnNext(message)
+                    (ack, message) => observer.OnNext(new SocketReply(type, message, ack))
                 );
 
                 // Unsubscribing does not remove the socket handler, so the observer keeps
@@ -73,7 +73,7 @@ internal sealed class SocketIoTransport : IDisposable, IStreamSession
             .For(
                 new[] { this.httpFactory.GetHttpClient() },
                 client =>
-                    from sent in Observable.FromAsync(() => client.PostAsync(url, new StringContent(JsonConvert.SerializeObject(msg.value), Encoding.UTF8, "application/json")))
+                    from sent in Observable.FromAsync(() => client.PostAsync(url, new StringContent(JsonConvert.SerializeObject(msg.data), Encoding.UTF8, "application/json")))
                     from response in Observable.Start(() => sent.EnsureSuccessStatusCode())
                     from str in Observable.FromAsync(() => response.Content.ReadAsStringAsync())
                     from result in Observable.Start(() =>
@@ -93,8 +93,12 @@ internal sealed class SocketIoTransport : IDisposable, IStreamSession
             .ToTask();
     }
 
+    IObservable<IEmitContext> ISocketSubscription.Listen(string eventName) => Observe(eventName);
+
+    Task<object[]> ISocketSubscription.Listen(string eventName, object[] args) => InvokeAsync(eventName, args);
+
     public void Dispose()
     {
-        this.socket.Disconnect();
+        this.socket.Close();
     }
 }

@@ -1,7 +1,7 @@
 using System;
 using Quobject.SocketIoClientDotNet.Client;
 
-internal sealed class SocketReply : IRemoteCallable
+internal sealed class SocketReply : IEmitContext
 {
     private readonly IAck response;
 
@@ -19,6 +19,10 @@ internal sealed class SocketReply : IRemoteCallable
         this.EventName = eventName;
         this.response = response;
     }
+
+    public string GetEventName() => EventName;
+
+    public void Reply(object[] args) => Invoke(args);
 
     public void Invoke(params object[] args)
     {

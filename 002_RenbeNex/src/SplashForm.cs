@@ -2,7 +2,7 @@ using System.Reactive.Linq;
 using System;
 using System.Windows.Forms;
 
-public sealed partial class SplashForm : Form, IForm, IDownloadSession
+public sealed partial class SplashForm : Form, IForm, IProgressForm
 {
     #region Methods
     public SplashForm()
@@ -54,5 +54,9 @@ public sealed partial class SplashForm : Form, IForm, IDownloadSession
             Application.DoEvents();
         }
     }
+
+    void IProgressForm.SetStatus(string status) => Connect(status);
+
+    void IProgressForm.SetStatus(string status, string detail, Action onCancel, TimeSpan? timeout) => ConnectWithTimeout(status, detail, onCancel, timeout);
     #endregion
 }

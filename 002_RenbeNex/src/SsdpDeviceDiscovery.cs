@@ -1,6 +1,7 @@
 using Rssdp;
 using System;
 using System.Reactive.Disposables;
+using System.Threading.Tasks;
 
 internal sealed class SsdpDeviceDiscovery : IDiscoveryStream
 {
@@ -8,9 +9,45 @@ internal sealed class SsdpDeviceDiscovery : IDiscoveryStream
     {
         return ReactiveExtensions.CreateObservable<DiscoveredSsdpDevice>(observer =>
         {
+            SsdpDeviceLocator locator;
+            try
+            {
+                locator = new SsdpDeviceLocator();
+            }
+            catch (Exception ex)
+            {
+                observer.OnError(ex); // e.g. a malformed SELMENEX_SSDP_ENDPOINT setting
+                return Disposable.Empty;
+            }
+            var cancellation = new CancellationDisposable();
+            cancellation.Token.Register(locator.Dispose);
+            locator.SearchAsync(searchTerm).ContinueWith(search =>
+            {
+                locator.Dispose();
+                if (cancellation.IsDisposed)
+                {
+                    return;
+                }
+                if (search.IsFaulted)
+                {
+                    observer.OnError(search.Exception.GetBaseException());
+                    return;
+                }
+                foreach (DiscoveredSsdpDevice device in search.Result)
+                {
+                    if (cancellation.IsDisposed)
+                    {
+                        return;
+                    }
+                    observer.OnNext(device);
+                }
+                observer.OnCompleted();
+            }, TaskScheduler.Default);
 
-            // Subscribers receive no devices, and unsubscribing has nothing to release.
-            return Disposable.Empty;
+            // Each subscriber starts its own SSDP search for searchTerm and receives every device that
+            // answers within the search wait, then completion (or the error); unsubscribing stops the
+            // search and drops its late results.
+            return cancellation;
         });
     }
 }

@@ -23,7 +23,7 @@ internal sealed class TestPackageManager : IRemoteService
     private readonly IConfigMarker configMarker;
     private readonly StateStore stateStore;
 
-    private readonly ReplaySubject<IStreamSession> messenger = new ReplaySubject<IStreamSession>(1);
+    private readonly ReplaySubject<ISocketSubscription> messenger = new ReplaySubject<ISocketSubscription>(1);
 
     public TestPackageManager(
         IDownloader downloader
@@ -153,11 +153,11 @@ internal sealed class TestPackageManager : IRemoteService
 
     public Task<bool> ApplyServerUrl(string url)
     {
-        propertyBag?.Set(url, true);
+        propertyBag?.Log(url, true);
         return Task.FromResult(true);
     }
 
-    public void SendMessage(IStreamSession session)
+    public void SendMessage(ISocketSubscription session)
     {
         messenger.OnNext(session);
     }
@@ -168,7 +168,7 @@ internal sealed class TestPackageManager : IRemoteService
         // is called again.
         stateStore.Subscribe(config => config.RemoteUrl = null);
         ClearTestPackage();
-        propertyBag?.Set(string.Empty, false);
+        propertyBag?.Log(string.Empty, false);
     }
 
     public void SetResult(bool relaunch = true)
@@ -247,11 +247,11 @@ internal sealed class TestPackageManager : IRemoteService
     {
         // Raises one discovery event per resolved host, so a name with several addresses yields
         // several events.
-        foreach (var host in Discovery.ResolveAddresses(address))
+        foreach (var host in DefaultScheduler.SplitLines(address))
         {
-            var discovered = new IDiscoveredEvent();
-            discovered.SetAddress(host);
-            Discovery.Discovered.OnNext(discovered);
+            var discovered = new PipeMessage();
+            discovered.Payload = host;
+            DefaultScheduler.Messages.OnNext(discovered);
         }
     }
 
@@ -260,7 +260,7 @@ internal sealed class TestPackageManager : IRemoteService
         var local = new TestPackage(package.Id, GetTestPackagePath(), package.Password, package.StartUrl, package.ShouldClean, package.ReportProgress);
         // Metadata is written before the copy and points at the fixed package path, not the
         // downloaded file.
-        File.WriteAllText(GetTestPackagePath().Replace(".zip", ".json"), JsonSerializer.Serialize(local));
+        File.WriteAllText(GetTestPackagePath().Replace(".zip", ".json"), JsonHelper.ToJson(local));
 
         // Skipped when the file is already at the package path, since deleting it first would lose
         // the source.
@@ -290,7 +290,7 @@ internal sealed class TestPackageManager : IRemoteService
         {
             return null;
         }
-        return JsonSerializer.Deserialize<TestPackage>(File.ReadAllText(GetTestPackageTempPath()));
+        return JsonHelper.FromJson<TestPackage>(File.ReadAllText(GetTestPackageTempPath()));
     }
 
     public void ClearTestPackage()

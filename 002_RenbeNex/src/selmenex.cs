@@ -55,11 +55,11 @@ internal sealed class RequestState {
 internal sealed partial class RequestHeaderHandler : IRequestHandler {
 	static string User;
 	
-	readonly ICredentialsAuthenticator Browser;
+	readonly ICredentialsValidator Browser;
 	
 	readonly Lazy<string> Server;
 	
-	public RequestHeaderHandler( ICredentialsAuthenticator authenticator, IUrlResolver resolver ) {
+	public RequestHeaderHandler( ICredentialsValidator authenticator, IUrlResolver resolver ) {
 		Browser = authenticator;
 		// The user agent is computed once, on first use, even when requests arrive on several
 		// threads.

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using SelmeNex.Domain.Interfaces.Remote;
 
-internal sealed class ConnectionWatchdog : IRefreshable
+internal sealed class ConnectionWatchdog : IBackgroundLauncher
 {
     private readonly ISocketConnection _remote;
     private readonly DeviceInfoProvider _appConfiguration;

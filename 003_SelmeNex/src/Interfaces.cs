@@ -73,12 +73,6 @@ internal interface IDeviceDiscovery {
     IObservable<DiscoveredSsdpDevice> SearchDevices(string searchTarget);
 }
 
-internal interface ISerializer {
-    byte[] Serialize<T>(T source);
-    T Deserialize<T>(byte[] data);
-    Type ResolveType(string name);
-}
-
 internal interface ISerializerProvider {
     ISerializer GetSerializer();
 }
@@ -132,11 +126,9 @@ internal interface IStringTransformer {
     string Transform(string value, Action<string> onChanged);
 }
 
-public interface IForm : IDisposable {
+public partial interface IForm : IDisposable {
     void Close();
-    void Show();
     DialogResult ShowDialog(IWin32Window window);
-    object Invoke(Delegate method);
 }
 
 internal interface IUserInfo {
@@ -158,7 +150,7 @@ internal interface IContainerSetup {
     void Run(IFormFactory formFactory, IForm form);
 }
 
-internal interface IRefreshable {
+internal interface IBackgroundLauncher {
     void LaunchHidden();
 }
 
@@ -167,13 +159,13 @@ internal interface IStringProperty {
     string AppendStartupPath(string path);
 }
 
-internal interface IBatteryMonitor {
+internal partial interface IBatteryMonitor {
     void AddStatusChanged(EventHandler<BatteryStatus> handler);
     void RemoveStatusChanged(EventHandler<BatteryStatus> handler);
     BatteryStatus AddStatusChanged();
 }
 
-internal interface IApiHandler {
+public partial interface IApiHandler {
     void AddRequestReceived(EventHandler<ApiHandlerEventArgs> handler);
     void RemoveRequestReceived(EventHandler<ApiHandlerEventArgs> handler);
     string GetName();
@@ -214,17 +206,14 @@ internal interface IRunnable {
     void Run();
 }
 
-internal interface IHttpClientProvider {
+internal partial interface IHttpClientProvider {
     HttpClient GetClient();
 }
 
-internal interface IFormFactory {
-    TForm CreateForm<TForm>() where TForm : IForm;
+public partial interface IFormFactory {
     TForm CreateFormWithArgs<TForm>(IReadOnlyDictionary<string, object> args) where TForm : IForm;
     void RunForm(IForm form);
-    DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, IWin32Window owner);
     void CreateForm();
-    DialogResult ShowDialog(IForm sender, IForm owner);
 }
 
 internal interface IFlagSetter {
@@ -238,7 +227,7 @@ internal interface IConfigForm : IForm, IDisposable {
 }
 
 internal interface IRequestContext {
-    lm GetRequest();
+    IDeviceItem GetRequest();
     void Accept();
     void Reject();
 }
@@ -248,6 +237,7 @@ internal interface ISocketConnection : IDisposable {
     event EventHandler<Exception> Error;
     event EventHandler Disconnected;
     bool IsConnected { get; }
+    Task<bool> TestIsActive();
 }
 
 internal interface IConnectionEvents {
@@ -265,22 +255,15 @@ internal interface ISocketEmitter {
     void Open();
 }
 
-internal interface ISocketClient : ISocketEmitter {
-    void On(string eventName, Action handler);
-    void On(string eventName, Action<object> handler);
-    void Emit(string eventName, object[] args);
+internal partial interface ISocketClient : ISocketEmitter {
     void Close();
-}
-
-internal interface ISocketFactory {
-    ISocketClient CreateSocket(string url, Quobject.SocketIoClientDotNet.Client.IO.Options options);
 }
 
 internal interface IPolicyCollection {
     bool IsEnabled();
     void SetEnabled(bool enabled);
-    void Apply(lm[] policies);
-    void Revert(lm[] policies);
+    void Apply(IDeviceItem[] policies);
+    void Revert(IDeviceItem[] policies);
 }
 
 internal interface IKeyboardLayoutService {
@@ -293,9 +276,9 @@ internal interface IKeyboardLayoutService {
 }
 
 internal interface IObservableValue {
-    IObservable<LockDownCommand> Observe();
-    LockDownCommand GetCurrent();
-    void Observe(LockDownCommand value);
+    IObservable<BoolValue> Observe();
+    BoolValue GetCurrent();
+    void SetValue(BoolValue value);
 }
 
 internal interface IEventRegistry {
@@ -305,8 +288,7 @@ internal interface IEventRegistry {
     void RemoveUpdated(EventHandler<IIntSnapshot> handler);
 }
 
-internal interface IStartable {
-    void Start();
+internal partial interface IStartable {
     void Stop();
 }
 
@@ -338,6 +320,8 @@ internal interface IProcessSettings {
 
 internal interface IProcessStarter {
     Process StartProcess(ProcessStartInfo startInfo);
+    Process CurrentProcess();
+    string[] GetCommandLineArgs();
 }
 
 internal interface IReconcilable {
@@ -383,7 +367,7 @@ internal interface IProgressForm : IForm, IDisposable {
 }
 
 internal interface INullableKeyProvider {
-    k? GetKey();
+    OptionalKeyState? GetKey();
 }
 
 public interface IRemoteEvents {

@@ -157,13 +157,13 @@ internal sealed class RemoteSession : IRemoteSession
         {
             // The command is the inverse of Unlock, yet the acknowledgement reports the Unlock
             // value.
-            _lockDownState.SetValue(new LockDownCommand(!msg.Unlock));
-            msg.Acknowledgement($"Lock down browser set to {msg.Unlock}");
+            _lockDownState.SetValue(new BoolValue(!msg.Unlock));
+            msg.Ack($"Lock down browser set to {msg.Unlock}");
             return Task.FromResult<bool>(true);
         }
         catch (Exception e)
         {
-            msg.Acknowledgement($"Tried to Lockdown browser but Error {e.Message} is thrown");
+            msg.Ack($"Tried to Lockdown browser but Error {e.Message} is thrown");
             throw;
         }
     }
@@ -179,12 +179,12 @@ internal sealed class RemoteSession : IRemoteSession
         try
         {
             PublishOutputLines(remoteInfo.IpAddress);
-            remoteInfo.Acknowledgement($"Set secondary remote url {remoteInfo.IpAddress}");
+            remoteInfo.Ack($"Set secondary remote url {remoteInfo.IpAddress}");
             return Task.FromResult<bool>(true);
         }
         catch (Exception e)
         {
-            remoteInfo.Acknowledgement($"Tried to Set secondary remote url {e.Message}");
+            remoteInfo.Ack($"Tried to Set secondary remote url {e.Message}");
             throw;
         }
     }

@@ -6,7 +6,7 @@ namespace SelmeNex.Domain.Interfaces
     /// <summary>
     /// Payload for an API event; ArgsJson stays null when the event is raised with no arguments.
     /// </summary>
-    class ApiHandlerEventArgs : EventArgs, IValidServiceMessage, IServiceMessage
+    public class ApiHandlerEventArgs : EventArgs, IValidServiceMessage, IServiceMessage
     {
         public ApiHandlerEventArgs(string eventName, string argsJson = null)
         {

@@ -5,7 +5,7 @@ using System.Threading;
 
 namespace SelmeNex.Domain.Interfaces
 {
-    class AppConfig : DeviceConfigBase, IStartupConfig, ICleanupOptions
+    class AppConfig : DeviceConfigBase, IStartupConfig, ICleanupOptions, IDeviceSettings, IMutableTestPackageInfo
     {
         /// <summary>
         /// Each new AppConfig draws a fresh DeviceId, so construction blocks for at least 100 ms

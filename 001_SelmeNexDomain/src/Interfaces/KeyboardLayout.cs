@@ -2,7 +2,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces
 {
-    class KeyboardLayout : IValidServiceMessage, IServiceMessage
+    partial class KeyboardLayout : IValidServiceMessage, IServiceMessage
     {
         /// <summary>
         /// The parameter order differs from the assignment order: the language names come before

@@ -2,7 +2,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    class Ack : IValidServiceMessage, IServiceMessage
+    partial class Ack : IValidServiceMessage, IServiceMessage
     {
         public Ack()
         {

@@ -3,7 +3,7 @@ using System;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    public class LockDownBrowserMsg : IValidServiceMessage, IServiceMessage
+    partial class LockDownBrowserMsg : IValidServiceMessage, IServiceMessage
     {
         public LockDownBrowserMsg()
         {

@@ -3,7 +3,7 @@ using System;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    class Msg : IValidServiceMessage, IServiceMessage
+    partial class Msg : IValidServiceMessage, IServiceMessage
     {
         public Msg()
         {

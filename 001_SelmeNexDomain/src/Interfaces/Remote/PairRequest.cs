@@ -2,7 +2,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    class PairRequest : IValidServiceMessage, IServiceMessage
+    partial class PairRequest : IValidServiceMessage, IServiceMessage
     {
         public PairRequest()
         {

@@ -2,7 +2,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    class PrepareResult : IValidServiceMessage, IServiceMessage
+    partial class PrepareResult : IValidServiceMessage, IServiceMessage
     {
         public PrepareResult()
         {

@@ -3,7 +3,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    class RemoteClientConfig : IRemoteConfig, IStartupConfig
+    partial class RemoteClientConfig : IRemoteConfig, IStartupConfig
     {
         public RemoteClientConfig()
         {

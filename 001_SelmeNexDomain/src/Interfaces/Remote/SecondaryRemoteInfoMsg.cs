@@ -3,7 +3,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    public class SecondaryRemoteInfoMsg : IValidServiceMessage, IServiceMessage
+    partial class SecondaryRemoteInfoMsg : IValidServiceMessage, IServiceMessage
     {
         public SecondaryRemoteInfoMsg()
         {

@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 
 namespace SelmeNex.Domain.Interfaces.Remote
 {
-    public class TestPackage : IStartupConfig
+    partial class TestPackage : IStartupConfig
     {
         public TestPackage(string id, string testPackageUrl, string password, string startUrl, bool shouldClean, Action<object> progress)
         {

@@ -6,7 +6,7 @@ using RenbeNex.Contracts;
 
 namespace SelmeNex.Domain.Services.Application
 {
-    sealed class FormFactory : IFormFactory
+    sealed partial class FormFactory : IFormFactory
     {
         readonly Func<Type, IDictionary<string, object>, IForm> _create;
 
@@ -36,7 +36,7 @@ namespace SelmeNex.Domain.Services.Application
         /// <summary>
         /// The form must derive from Form or the cast throws.
         /// </summary>
-        public void RunApplication(IForm form) { Application.Run((Form)form); }
+        public void RunApplication(IForm form) { global::System.Windows.Forms.Application.Run((Form)form); }
 
         public DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, IWin32Window parent = null)
             => MessageBox.Show(parent, text, caption, buttons, icon);
@@ -47,8 +47,19 @@ namespace SelmeNex.Domain.Services.Application
         /// </summary>
         public void Create()
         {
-            Application.EnableVisualStyles();
-            Application.SetCompatibleTextRenderingDefault(false);
+            global::System.Windows.Forms.Application.EnableVisualStyles();
+            global::System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
+        }
+
+        public TForm CreateFormWithParameters<TForm>(IReadOnlyDictionary<string, object> parameters) where TForm : IForm
+            => CreateWith<TForm>(parameters);
+
+        public void ShowForm(IForm form) { RunApplication(form); }
+
+        public void CloseAllForms()
+        {
+            foreach (var form in global::System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
+                form.Close();
         }
 
         /// <summary>

@@ -5,21 +5,21 @@ namespace RenbeNex.Contracts
     /// <summary>
     /// This is a payload with no data; the message type alone carries the request.
     /// </summary>
-    internal class DisableRegistryFeaturesClientRequest : IPayload
+    internal partial class DisableRegistryFeaturesClientRequest : IPayload
     { }
 
-    internal class HasRegisteredForRestart : IPayload
+    internal partial class HasRegisteredForRestart : IPayload
     { }
 
     /// <summary>
     /// It is both an event argument and a payload, so the same object can be raised locally or
     /// sent.
     /// </summary>
-    internal class HasRegisteredArgs : EventArgs, IPayload
+    public partial class HasRegisteredArgs : EventArgs, IPayload
     {
         public bool HasRegistered { get; set; }
     }
 
-    internal class RegisterForRestart : IPayload
+    internal partial class RegisterForRestart : IPayload
     { }
 }

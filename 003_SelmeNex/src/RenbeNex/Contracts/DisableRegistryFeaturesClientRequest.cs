@@ -1,3 +1,3 @@
 namespace RenbeNex.Contracts {
-    internal class DisableRegistryFeaturesClientRequest: IDataContract {}
+    internal partial class DisableRegistryFeaturesClientRequest: IDataContract {}
 }

@@ -1,8 +1,6 @@
 using System;
-using Newtonsoft.Json;
 
 namespace RenbeNex.Contracts {
-    public class HasRegisteredArgs : EventArgs, IDataContract {
-        public bool HasRegistered { get; set; }
+    public partial class HasRegisteredArgs : EventArgs, IDataContract {
     }
 }

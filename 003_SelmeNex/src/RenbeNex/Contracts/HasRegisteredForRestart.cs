@@ -1,3 +1,3 @@
 namespace RenbeNex.Contracts {
-    internal class HasRegisteredForRestart : IDataContract { }
+    internal partial class HasRegisteredForRestart : IDataContract { }
 }

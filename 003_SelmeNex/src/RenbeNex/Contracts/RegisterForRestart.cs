@@ -1,3 +1,3 @@
 namespace RenbeNex.Contracts {
-    internal class RegisterForRestart : IDataContract {}
+    internal partial class RegisterForRestart : IDataContract {}
 }

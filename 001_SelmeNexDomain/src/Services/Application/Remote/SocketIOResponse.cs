@@ -6,7 +6,7 @@ namespace SelmeNex.Domain.Services.Application.Remote
     /// <summary>
     /// Hands the server's acknowledgement arguments to whoever awaits Task.
     /// </summary>
-    class SocketIOResponse : IAck, IStartupConfig
+    partial class SocketIOResponse : IAck, IStartupConfig
     {
         readonly TaskCompletionSource<object[]> _response;
 
@@ -18,7 +18,7 @@ namespace SelmeNex.Domain.Services.Application.Remote
 
         public void Call(params object[] args)
         {
-            Logger.LogToFile("[SocketIOResponse]-[Call]-[args]-" + Serializer.SerializeObject<object[]>(args));
+            Logger.LogToFile("[SocketIOResponse]-[Call]-[args]-" + JsonHelper.ToJson<object[]>(args));
             // SetResult throws if it is called a second time, so each instance can take only one
             // acknowledgement.
             _response.SetResult(args);

@@ -1,36 +1,10 @@
 namespace SelmeNex.Domain.Interfaces {
-    internal class KeyboardLayout : IDataContract, IDataMarker {
-        public KeyboardLayout(string id, string code, string englishName, string localizedName,
-                                    string languageCode2, string languageCode3, string languageEnglishName,
-                                    string languageLocalizedName, string languageNativeName,
-                                    string cultureCode, string cultureEnglishName, string cultureLocalizedName, string cultureNativeName) {
-            Id = id;
-            Code = code;
-            EnglishName = englishName;
-            LocalizedName = localizedName;
-            LanguageCode2 = languageCode2;
-            LanguageCode3 = languageCode3;
-            CultureCode = cultureCode;
-            CultureEnglishName = cultureEnglishName;
-            CultureLocalizedName = cultureLocalizedName;
-            CultureNativeName = cultureNativeName;
-            LanguageEnglishName = languageEnglishName;
-            LanguageLocalizedName = languageLocalizedName;
-            LanguageNativeName = languageNativeName;
+    internal partial class KeyboardLayout : IDataContract, IDataMarker {
+        /// <summary>
+        /// The short form that the layout catalog builds: the name stands for every name field.
+        /// </summary>
+        public KeyboardLayout(string id, string code, string name)
+            : this(id, code, name, name, null, null, name, name, name, null, name, name, name) {
         }
-
-        public string Id { get; }
-        public string Code { get; }
-        public string EnglishName { get; }
-        public string LocalizedName { get; }
-        public string LanguageCode2 { get; }
-        public string LanguageCode3 { get; }
-        public string LanguageEnglishName { get; }
-        public string LanguageLocalizedName { get; }
-        public string LanguageNativeName { get; }
-        public string CultureCode { get; }
-        public string CultureEnglishName { get; }
-        public string CultureLocalizedName { get; }
-        public string CultureNativeName { get; }
     }
 }

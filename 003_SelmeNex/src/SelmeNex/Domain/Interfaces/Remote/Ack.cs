@@ -1,6 +1,4 @@
 namespace SelmeNex.Domain.Interfaces.Remote {
-    internal class Ack : IDataContract, IDataMarker {
-        public string id { get; set; }
-        public string args { get; set; }
+    internal partial class Ack : IDataContract, IDataMarker {
     }
 }

@@ -1,6 +1,4 @@
 namespace SelmeNex.Domain.Interfaces.Remote {
-    internal class Msg : IDataContract, IDataMarker {
-        public string action { get; set; }
-        public object data { get; set; }
+    internal partial class Msg : IDataContract, IDataMarker {
     }
 }

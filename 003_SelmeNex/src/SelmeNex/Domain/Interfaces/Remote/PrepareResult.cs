@@ -1,6 +1,4 @@
 namespace SelmeNex.Domain.Interfaces.Remote {
-    internal class PrepareResult : IDataContract, IDataMarker {
-        public string deviceId { get; set; }
-        public string testPackageId { get; set; }
+    internal partial class PrepareResult : IDataContract, IDataMarker {
     }
 }

@@ -1,9 +1,4 @@
-using System;
-
 namespace SelmeNex.Domain.Interfaces.Remote {
-    internal class SecondaryRemoteInfoMsg : IDataContract, IDataMarker {
-        public string IpAddress { get; set; }
-        public bool IsPromoted { get; set; }
-        public Action<object> Acknowledgement { get; set; }
+    internal partial class SecondaryRemoteInfoMsg : IDataContract, IDataMarker {
     }
 }

@@ -6,15 +6,7 @@ using StructureMap;
 using MessageBox = System.Windows.Forms.MessageBox;
 
 namespace SelmeNex.Domain.Services.Application {
-        internal sealed class FormFactory : IFormFactory {
-        private readonly Func<Type, IDictionary<string, object>, IForm> _create;
-
-        public FormFactory(Func<Type, IDictionary<string, object>, IForm> create) {
-            if (create == null) throw new ArgumentNullException("create");
-
-            _create = create;
-        }
-
+        internal sealed partial class FormFactory : IFormFactory {
         public TForm CreateForm<TForm>()
                 where TForm : IForm {
             return CreateFormWithArgs<TForm>(new Dictionary<string, object>());
@@ -32,20 +24,12 @@ namespace SelmeNex.Domain.Services.Application {
         }
 
         public void RunForm(IForm form) {
-            System.Windows.Forms.Application.Run((Form) form);
-        }
-
-        public DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, IWin32Window owner = null) {
-            return MessageBox.Show(owner, text, caption, buttons, icon);
+            global::System.Windows.Forms.Application.Run((Form) form);
         }
 
         public void CreateForm() {
-            System.Windows.Forms.Application.EnableVisualStyles();
-            System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
-        }
-
-        public DialogResult ShowDialog(IForm sender, IForm owner) {
-            return sender.ShowDialog(owner as Control);
+            global::System.Windows.Forms.Application.EnableVisualStyles();
+            global::System.Windows.Forms.Application.SetCompatibleTextRenderingDefault(false);
         }
     }
 }
