@@ -44,8 +44,8 @@ internal abstract class ConfigRepositoryBase<TItem, TResult> where TItem : class
     }
 
     /// <summary>
-    /// A missing or unreadable file gives the defaults; a new item is saved at once, so values
-    /// drawn when it is made (the device id) are kept.
+    /// A missing or unreadable file gives the shipped settings or the defaults, saved at once, so
+    /// values drawn when the item is made (the device id) are kept.
     /// </summary>
     private TItem Load()
     {
@@ -56,8 +56,12 @@ internal abstract class ConfigRepositoryBase<TItem, TResult> where TItem : class
             loaded = true;
             try
             {
-                if (File.Exists(FilePath))
-                    item = JsonConvert.DeserializeObject<TItem>(File.ReadAllText(FilePath));
+                // The settings shipped beside the program are the start of a first run.
+                var path = File.Exists(FilePath) ? FilePath : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings", section + ".json");
+                if (File.Exists(path))
+                    item = JsonConvert.DeserializeObject<TItem>(File.ReadAllText(path));
+                if (path != FilePath && item != null)
+                    Save(item);
             }
             catch (Exception e)
             {

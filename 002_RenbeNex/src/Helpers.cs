@@ -71,9 +71,19 @@ internal static class JsonHelper
         return JsonConvert.SerializeObject(value);
     }
 
+    /// <summary>
+    /// Text that is not JSON of T gives the default, as blank text does.
+    /// </summary>
     public static T FromJson<T>(string json)
     {
-        return JsonConvert.DeserializeObject<T>(json);
+        try
+        {
+            return JsonConvert.DeserializeObject<T>(json);
+        }
+        catch (JsonException)
+        {
+            return default(T);
+        }
     }
 
     /// <summary>

@@ -20,8 +20,7 @@ internal static class Program
     {
         var registry = new ServiceRegistry();
         var container = new Container(registry);
-        var forms = new FormFactory((type, parameters) =>
-            (IForm)container.GetInstance(type, new ExplicitArguments(parameters)));
+        var forms = CreateFormFactory(container);
         var coordinator = container.GetInstance<ConnectionCoordinator>();
 
         if (!args.Contains("-i"))
@@ -60,6 +59,14 @@ internal static class Program
         bootstrap?.Dispose();
         logScope?.Dispose();
         return 0;
+    }
+
+    /// <summary>
+    /// Forms come from the container, the named parameters passed to their constructors.
+    /// </summary>
+    internal static FormFactory CreateFormFactory(IContainer container)
+    {
+        return new FormFactory((type, parameters) => (IForm)container.GetInstance(type, new ExplicitArguments(parameters)));
     }
 
     private static int Relaunch(ConnectionWatchdog watchdog)

@@ -12,6 +12,7 @@ using CefSharp;
 /// </summary>
 internal sealed class ValueHolder<T> {
 	[DebuggerBrowsable( DebuggerBrowsableState.Never )]
+	[Newtonsoft.Json.JsonProperty( "Value" )]
 	private readonly T value;
 	
 	[DebuggerHidden]

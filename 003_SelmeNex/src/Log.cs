@@ -147,7 +147,7 @@ internal static class Log
 
     private static void CaddieLog(string message, StreamWriter writer)
     {
-        var str = LimitLength(message);
+        var str = LimitLength(Redact(message));
         // Flushed after every line so entries survive a crash.
         writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "]" + str);
         writer.Flush();
@@ -155,7 +155,7 @@ internal static class Log
 
     private static void CaddieLog(string message, bool isError, StreamWriter writer)
     {
-        var str = LimitLength(message);
+        var str = LimitLength(Redact(message));
         // The trailing NewLine leaves a blank line after each entry.
         writer.WriteLine((isError ? "[E] " : "[N] ") + "[" + DateTimeOffset.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "] => " +
                       str + Environment.NewLine);
@@ -232,15 +232,14 @@ internal static class Log
             " KB",
             " MB",
             " GB",
+            " TB",
             " PB"
         };
         var unitIndex = 0;
         var value = size;
         // Divides until below the base or at the last unit, e.g. 1536 with base 1024 gives 1.5 KB.
-        // There is no TB entry, so the step after GB is labelled PB.
         for (var divisor = decimalUnits ? 1000 : 1024; value >= divisor && unitIndex + 1 < units.Length; unitIndex++, value /= divisor) { }
 
-        // The units already begin with a space, so two spaces end up between number and unit.
-        return $"{value:0.##} {units[unitIndex]}";
+        return $"{value:0.##}{units[unitIndex]}";
     }
 }

@@ -79,7 +79,7 @@ namespace SelmeNex.Domain.Interfaces
             res = DateTime.Now.Millisecond;
             Thread.Sleep(0);
             TimeSpan timespan = new TimeSpan(DateTime.Now.Ticks - StartTicks);
-            int.TryParse(string.Format("{0:HHmmss}{1}", DateTime.Now.Millisecond * timespan.Ticks), out res);
+            int.TryParse(string.Format("{0:HHmmss}{1}", DateTime.Now, DateTime.Now.Millisecond * timespan.Ticks % 1000), out res);
             return res;
         }
     }

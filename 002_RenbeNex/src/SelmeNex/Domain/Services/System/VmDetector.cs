@@ -163,7 +163,7 @@ namespace SelmeNex.Domain.Services.System
         {
         }
 
-        private sealed class DiskDriveInfo : ManagementObjectBase
+        private sealed partial class DiskDriveInfo : ManagementObjectBase
         {
             private readonly IEnumerable<qu> diskDrives;
             private readonly string diskModel;
@@ -198,7 +198,7 @@ namespace SelmeNex.Domain.Services.System
         {
         }
 
-        private sealed class ComputerSystemInfo : ManagementObjectBase
+        private sealed partial class ComputerSystemInfo : ManagementObjectBase
         {
             private readonly string computerSystemModel;
 

@@ -1,0 +1,67 @@
+using System;
+using System.IO;
+using Xunit;
+
+/// <summary>
+/// Tests that change static state (the Log writers, the settings folder) run one at a time.
+/// </summary>
+[CollectionDefinition("Static state", DisableParallelization = true)]
+public class StaticStateCollection { }
+
+[Collection("Static state")]
+public class LogTests : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "selmenex-log-" + Guid.NewGuid().ToString("N"));
+
+    public void Dispose()
+    {
+        Log.ResetWriters();
+        if (Directory.Exists(folder)) Directory.Delete(folder, true);
+    }
+
+    private static string Read(string path)
+    {
+        using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            return reader.ReadToEnd();
+    }
+
+    [Fact]
+    public void ScopeWritesRedactedCutTextOfEveryLoggerToTheErrorAndDailyFiles()
+    {
+        var path = Path.Combine(folder, "logs", "app.log");
+        using (Log.BeginScope(path))
+        {
+            "Started. You are currently offline\rNext".LogInfo();
+            new string('x', 6000).LogInfo();
+            "Failed. You are currently locked\r".LogError(new InvalidOperationException("boom"));
+            Logger.Info("Deleting folder: ", "/tmp/a");
+            Logger.Error("Logger failure", null);
+            LogExtensions.LogInfo("extension info");
+            LogExtensions.LogError("extension failure", null);
+        }
+
+        var daily = Read(Path.Combine(folder, "logs", "app." + DateTime.Today.ToString("dd_MM_yyyy") + ".log"));
+        var errors = Read(path);
+        Assert.Contains("Started. Next", daily);
+        Assert.DoesNotContain("You are currently", daily + errors);
+        Assert.Contains("exceeds 5000 characters 6000", daily);
+        Assert.DoesNotContain(new string('x', 251), daily);
+        Assert.Contains("[ERROR]Failed.  => System.InvalidOperationException: boom", errors);
+        Assert.Contains("Deleting folder: /tmp/a", daily);
+        Assert.Contains("extension info", daily);
+        Assert.Contains("Logger failure", errors);
+        Assert.Contains("extension failure", errors);
+        Assert.Contains("End Logging", daily);
+        Assert.Contains("End Logging", errors);
+    }
+
+    [Theory]
+    [InlineData(512d, false, "512 B")]
+    [InlineData(1536d, false, "1.5 KB")]
+    [InlineData(1500000d, true, "1.5 MB")]
+    [InlineData(1099511627776d, false, "1 TB")]
+    public void FormatsByteSizes(double size, bool decimalUnits, string expected)
+    {
+        Assert.Equal(expected, size.FormatByteSize(decimalUnits));
+    }
+}
