@@ -44,7 +44,7 @@ public class LogTests : IDisposable
         var errors = Read(path);
         Assert.Contains("Started. Next", daily);
         Assert.DoesNotContain("You are currently", daily + errors);
-        Assert.Contains("exceeds 5000 characters 6000", daily);
+        Assert.Contains("Message logged exceeds 5000 characters", daily);
         Assert.DoesNotContain(new string('x', 251), daily);
         Assert.Contains("[ERROR]Failed.  => System.InvalidOperationException: boom", errors);
         Assert.Contains("Deleting folder: /tmp/a", daily);
