@@ -61,6 +61,9 @@ internal sealed class ServiceRegistry : ContainerRegistry
         registry.For<RemoteSession>().Singleton();
         registry.For<IRemoteSession>().Use(c => c.GetInstance<RemoteSession>());
         registry.For<ConnectionCoordinator>().Singleton();
+        registry.For<IDiscoveryStream>().Use<SsdpDeviceDiscovery>().Singleton();
+        registry.For<IDeviceWatcher>().Use<DeviceWatcher>().Singleton();
+        registry.For<IPackageSource>().Use<LocalAddressSource>().Singleton();
     }
 
     public override IDisposable Bootstrap(IContainer container, bool quiet, bool standalone)

@@ -207,6 +207,7 @@ internal sealed class RemoteSession : IRemoteSession
             msg.StartUrl, msg.ShouldClean, msg.ReportProgress);
         // Metadata is written before the copy, so a failed copy can leave metadata without a
         // package.
+        EnsureDirectory(GetRootDirectory());
         File.WriteAllText(GetPackagePath().Replace(".zip", ".temp.zip"), JsonHelper.ToJson(testPackage));
         // Skips the copy when the download already sits at the target path.
         if (downloadedTestPackageLocation != GetPackagePath())
