@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using SelmeNex.Domain.Interfaces;
 using Xunit;
 
-[Collection("Settings")]
+[Collection("Static state")]
 public class PageApiTests : IDisposable
 {
     private readonly string folder = Path.Combine(Path.GetTempPath(), "selmenex-page-" + Guid.NewGuid().ToString("N"));
