@@ -125,10 +125,14 @@ internal sealed class IChromeHost : IApiHost, IDelegateInvoker
 
 	public global::System.IObservable<string> ObserveApi(string text)
 	{
-		this.browser.SendText(text);
-		// The text is sent before anyone subscribes. The returned sequence skips the first message
-		// seen after subscription and completes with the second.
-		return Observable.FirstAsync(Observable.Skip(this.browser.MessageStream(), 1));
+		// The text is sent once the caller subscribes, after the stream is watched, so the reply that
+		// follows it is the first message and completes the sequence.
+		return Observable.Create<string>(observer =>
+		{
+			global::System.IDisposable subscription = Observable.FirstAsync(this.browser.MessageStream()).Subscribe(observer);
+			this.browser.SendText(text);
+			return subscription;
+		});
 	}
 
 	public global::System.IObservable<string> ObserveEvents()

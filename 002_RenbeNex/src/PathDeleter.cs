@@ -30,10 +30,24 @@ internal static class PathDeleter
             }
 
         // This runs after the folder pass, so it only sees folders that survived deletion, and
-        // tries their top-level files one by one.
+        // tries their top-level files one by one; a folder that cannot be listed is reported too.
+        string[] GetFiles(string folder)
+        {
+            try
+            {
+                return System.IO.Directory.GetFiles(folder);
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("Failed to delete folder: " + folder, ex);
+                result = true;
+                return new string[0];
+            }
+        }
+
         var changedFiles = from file in tempFilesAtStart
                            where System.IO.Directory.Exists(file)
-                           from tempFile in System.IO.Directory.GetFiles(file)
+                           from tempFile in GetFiles(file)
                            select tempFile;
 
         foreach (var file in changedFiles)

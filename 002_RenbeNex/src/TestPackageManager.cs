@@ -77,13 +77,21 @@ internal sealed class TestPackageManager : IRemoteService
         return
             ReactiveExtensions.CreateObservable<bool>(o =>
                 {
-                    // The task completes only after the file is copied into place; a download
-                    // error reaches the caller as a faulted task.
+                    // The task completes only after the file is copied into place; a download or
+                    // copy error reaches the caller as a faulted task.
                     return Import(package.TestPackageUrl)
                         .Subscribe(
                             file =>
                             {
-                                RunTestPackage(package, file);
+                                try
+                                {
+                                    RunTestPackage(package, file);
+                                }
+                                catch (Exception ex)
+                                {
+                                    o.OnError(ex);
+                                    return;
+                                }
                                 o.OnNext(true);
                                 o.OnCompleted();
                             },
@@ -276,9 +284,10 @@ internal sealed class TestPackageManager : IRemoteService
             }
             catch (Exception ex)
             {
-                // A failed copy is only logged, leaving metadata that LoadTestPackage will reject
+                // A failed copy fails the import, leaving metadata that LoadTestPackage will reject
                 // only if the zip is absent.
                 Logger.Write(ResourceStrings2.Get(1517522893), ex);
+                throw;
             }
         }
     }

@@ -49,15 +49,13 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
         
         var watcher = new ConnectionWatcher(_deviceWatcher, _session, _appConfiguration.Config(), _credentialsValidator)
             .AddToCollection(_disposables);
-        var remoteClientStateHandler = Disposable.Empty;
-        // Each new connection state swaps the state subscription; the old handles stay in
-        // _disposables until Dispose.
+        var remoteClientStateHandler = new SerialDisposable().AddToCollection(_disposables);
+        // Each new connection state swaps the state subscription; setting the handler disposes
+        // the old one, and only the handler is kept in _disposables.
         Action refresh = () =>
         {
-            remoteClientStateHandler.Dispose();
-            remoteClientStateHandler = watcher.ClientState
-                .Subscribe(e => _remoteClientState.OnNext(e))
-                .AddToCollection(_disposables);
+            remoteClientStateHandler.Disposable = watcher.ClientState
+                .Subscribe(e => _remoteClientState.OnNext(e));
         };
         // Subscribes once up front so state flows before the first connection event.
         refresh();

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Reactive.Disposables;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using SelmeNex.Domain.Interfaces.Remote;
 
@@ -24,10 +25,12 @@ internal sealed class ConnectionWatchdog : IBackgroundLauncher
     /// </summary>
     public void StartInForrgoundMode()
     {
-        var processInfo = _environment.CurrentProcess().StartInfo;
+        ProcessStartInfo processInfo;
+        using (var current = _environment.CurrentProcess()) processInfo = current.StartInfo;
         processInfo.FileName = Application.ExecutablePath;
-        // Skip(1) drops the executable path that GetCommandLineArgs returns as its first element.
-        processInfo.Arguments = string.Join(" ", _environment.GetCommandLineArgs().Skip(1).Concat(new[] { "-i" }));
+        // Skip(1) drops the executable path that GetCommandLineArgs returns as its first element;
+        // each argument is quoted as the command line needs, so one with a space stays whole.
+        processInfo.Arguments = string.Join(" ", _environment.GetCommandLineArgs().Skip(1).Concat(new[] { "-i" }).Select(QuoteArgument));
 
         // Invoked through reflection because the method is non-public; the null-conditional call
         // means nothing happens if it does not exist.
@@ -35,14 +38,25 @@ internal sealed class ConnectionWatchdog : IBackgroundLauncher
             .GetMethod("UseVisualStyles", BindingFlags.NonPublic | BindingFlags.Static)
             ?.Invoke(null, null);
 
-        _environment.StartProcess(processInfo);
+        _environment.StartProcess(processInfo)?.Dispose();
+    }
+
+    /// <summary>
+    /// Windows command-line quoting: backslashes before a quote, or before the closing quote, are
+    /// doubled and the quote is escaped.
+    /// </summary>
+    private static string QuoteArgument(string argument)
+    {
+        if (argument.Length > 0 && argument.IndexOfAny(new[] { ' ', '\t', '"' }) < 0) return argument;
+        return "\"" + Regex.Replace(Regex.Replace(argument, @"(\\*)""", @"$1$1\"""), @"(\\+)$", "$1$1") + "\"";
     }
 
     public void LaunchHidden()
     {
         // Reuses the current process StartInfo, so other settings already on it carry over into
         // the hidden launch.
-        var processInfo = _environment.CurrentProcess().StartInfo;
+        ProcessStartInfo processInfo;
+        using (var current = _environment.CurrentProcess()) processInfo = current.StartInfo;
         processInfo.CreateNoWindow = true;
         // CreateNoWindow only takes effect when UseShellExecute is false.
         processInfo.UseShellExecute = false;
@@ -50,7 +64,7 @@ internal sealed class ConnectionWatchdog : IBackgroundLauncher
         // A relative file name, so it resolves against the working directory rather than the
         // executable path.
         processInfo.FileName = "privaLioService.exe";
-        _environment.StartProcess(processInfo);
+        _environment.StartProcess(processInfo)?.Dispose();
     }
 
     /// <summary>

@@ -84,24 +84,31 @@ internal static class Log
     {
         StreamWriter errorLog = null;
         StreamWriter dailyLog = null;
+        Action<string, Exception> errorWriter = null;
+        Action<string> infoWriter = null;
         lock (CaddieLock)
         {
             errorLog = OpenWriter(filePath);
             // ChangeExtension swaps the last extension, e.g. "svc.log" becomes
             // "svc.21_03_2024.log".
             dailyLog = OpenWriter(Path.ChangeExtension(filePath, "." + DateTime.Today.ToString("dd_MM_yyyy") + ".log"));
-            // Both lambdas capture the writers, so the files stay open for as long as the
-            // delegates are in use.
-            ErrorWriter = delegate(string s, Exception ex) { CaddieLog(s, true, errorLog); };
-            InfoWriter = delegate(string s) { CaddieLog(s, dailyLog); };
+            // Both lambdas capture the writers, which stay open until the scope is disposed.
+            ErrorWriter = errorWriter = delegate(string s, Exception ex) { CaddieLog(s, true, errorLog); };
+            InfoWriter = infoWriter = delegate(string s) { CaddieLog(s, dailyLog); };
         }
 
-        // Disposing writes a closing marker only; the writers are not closed and the delegates
-        // still point at them.
+        // Disposing writes a closing marker and closes both files; output goes back to the console
+        // unless a later scope has taken it over.
         return Disposable.Create(delegate
         {
             CaddieLog("End Logging", false, errorLog);
             CaddieLog("End Logging", false, dailyLog);
+            lock (CaddieLock)
+            {
+                if (ErrorWriter == errorWriter && InfoWriter == infoWriter) ResetWriters();
+                lock (errorLog) errorLog.Dispose();
+                lock (dailyLog) dailyLog.Dispose();
+            }
         });
     }
 
@@ -115,6 +122,8 @@ internal static class Log
 
     private static void EnsureDirectory(string filePath)
     {
+        // A bare file name lies in the working folder.
+        filePath = Path.GetFullPath(filePath);
         if (!Directory.Exists(Path.GetDirectoryName(filePath)))
         {
             var directoryName = Path.GetDirectoryName(filePath);
@@ -148,18 +157,24 @@ internal static class Log
     private static void CaddieLog(string message, StreamWriter writer)
     {
         var str = LimitLength(Redact(message));
-        // Flushed after every line so entries survive a crash.
-        writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "]" + str);
-        writer.Flush();
+        // Flushed after every line so entries survive a crash; one thread writes at a time.
+        lock (writer)
+        {
+            writer.WriteLine("[" + DateTime.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "]" + str);
+            writer.Flush();
+        }
     }
 
     private static void CaddieLog(string message, bool isError, StreamWriter writer)
     {
         var str = LimitLength(Redact(message));
         // The trailing NewLine leaves a blank line after each entry.
-        writer.WriteLine((isError ? "[E] " : "[N] ") + "[" + DateTimeOffset.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "] => " +
-                      str + Environment.NewLine);
-        writer.Flush();
+        lock (writer)
+        {
+            writer.WriteLine((isError ? "[E] " : "[N] ") + "[" + DateTimeOffset.Now.ToString("dd/MM/yyyy - HH:mm:ss:f") + "] => " +
+                          str + Environment.NewLine);
+            writer.Flush();
+        }
     }
 
     public static void ResetWriters()

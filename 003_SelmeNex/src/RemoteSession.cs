@@ -73,7 +73,15 @@ internal sealed class RemoteSession : IRemoteSession
         return Observable.Create<bool>(observer =>
                 DownloadPackage(testPackage.TestPackageUrl).Subscribe(path =>
                 {
-                    SaveTestPackage(testPackage, path);
+                    try
+                    {
+                        SaveTestPackage(testPackage, path);
+                    }
+                    catch (Exception e)
+                    {
+                        observer.OnError(e);
+                        return;
+                    }
                     observer.OnNext(true);
                     observer.OnCompleted();
                 }, observer.OnError))
@@ -218,8 +226,9 @@ internal sealed class RemoteSession : IRemoteSession
             }
             catch (Exception e)
             {
-                // Copy failures are only logged; the caller still sees success.
+                // A copy failure fails the upload; the metadata left behind is not read without a package.
                 Log.LogError("Error copying test pack to target folder", e);
+                throw;
             }
     }
 

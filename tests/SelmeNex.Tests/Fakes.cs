@@ -1,21 +1,24 @@
 using System;
 using System.Collections.Generic;
 using System.Reactive.Linq;
+using System.Reactive.Subjects;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using CefSharp;
 
 /// <summary>
-/// A browser window with no control: IChromeHost then runs delegates on the caller's thread.
+/// A browser window with no control: IChromeHost then runs delegates on the caller's thread. Its
+/// page answers each sent text at once on a hot stream.
 /// </summary>
 internal sealed class NoBrowser : IBrowserBridge2
 {
+    private readonly Subject<string> messages = new Subject<string>();
     public void SendMessage(IBrowserHost host) { }
     public void SetFlag(bool flag) { }
-    public void SendText(string text) { }
+    public void SendText(string text) => messages.OnNext("reply to " + text);
     public void SetValue(string value) { }
     public IObservable<string> GetValues() => Observable.Empty<string>();
-    public IObservable<string> MessageStream() => Observable.Empty<string>();
+    public IObservable<string> MessageStream() => messages;
     public Control BrowserControl() => null;
     public void Reload() { }
     public IObservable<bool> ObserveState() => Observable.Empty<bool>();

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using Xunit;
 
 /// <summary>
@@ -53,6 +55,44 @@ public class LogTests : IDisposable
         Assert.Contains("extension failure", errors);
         Assert.Contains("End Logging", daily);
         Assert.Contains("End Logging", errors);
+    }
+
+    [Fact]
+    public void ThreadsLoggingAtOnceEachKeepWholeLines()
+    {
+        var path = Path.Combine(folder, "app.log");
+        using (Log.BeginScope(path))
+        {
+            var threads = Enumerable.Range(0, 4).Select(t => new Thread(() =>
+            {
+                for (var i = 0; i < 5000; i++) ("line " + t + " " + i).LogInfo();
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+        }
+
+        var lines = Read(Path.ChangeExtension(path, "." + DateTime.Today.ToString("dd_MM_yyyy") + ".log")).Split('\n').Where(l => l.Contains("line")).ToList();
+        Assert.Equal(20000, lines.Count);
+        Assert.All(lines, l => Assert.Matches(@"^\[[^\]]+\]line \d \d+\r?$", l));
+    }
+
+    [Fact]
+    public void ScopeOnABareFileNameWritesInTheWorkingFolder()
+    {
+        var name = "selmenex-" + Guid.NewGuid().ToString("N") + ".log";
+        var daily = Path.ChangeExtension(name, "." + DateTime.Today.ToString("dd_MM_yyyy") + ".log");
+        try
+        {
+            using (Log.BeginScope(name))
+                "bare scope".LogInfo();
+            Assert.Contains("bare scope", Read(daily));
+        }
+        finally
+        {
+            Log.ResetWriters();
+            File.Delete(name);
+            File.Delete(daily);
+        }
     }
 
     [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reactive.Linq;
 using System.Threading.Tasks;
 using SelmeNex.Domain.Interfaces;
 using Xunit;
@@ -84,6 +85,14 @@ public class PageApiTests : IDisposable
         Assert.Equal("OnBatterStateChanged", call[0]);
         Assert.Equal("OnChange", call[1]);
         Assert.Contains("\"Level\":0.4", (string)call[2]);
+    }
+
+    [Fact]
+    public async Task ObserveApiCompletesWithTheReplyThatFollowsItsText()
+    {
+        var reply = new IChromeHost(new NoBrowser()).ObserveApi("getLatest()");
+
+        Assert.Equal("reply to getLatest()", await reply.Timeout(TimeSpan.FromSeconds(5)));
     }
 
     [Fact]

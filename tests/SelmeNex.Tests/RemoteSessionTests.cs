@@ -35,11 +35,27 @@ public class RemoteSessionTests : RemoteFilesTest
     }
 
     [Fact]
-    public void Upload_KeepsADriveColonPathAsIs_WithoutRemoteUrl()
+    public void Upload_KeepsADriveColonPathAsIs_WithoutRemoteUrl_AndFailsWhenItCannotBeCopied()
     {
-        var session = NewContainer(null).GetInstance<RemoteSession>();
+        var container = NewContainer(null);
+        var session = container.GetInstance<RemoteSession>();
+        var manager = Manager(container);
+        // Off Windows this names a file in the working folder.
+        var local = @"C:\packages\test_package.zip";
 
-        Assert.True(session.UploadTestPackage(Package(@"C:\packages\test_package.zip")).Result);
+        Assert.ThrowsAny<Exception>(() => session.UploadTestPackage(Package(local)).Wait());
+        Assert.ThrowsAny<Exception>(() => manager.RunTestPackageAsync(Package(local)).Wait());
+        Assert.Null(session.GetTestPackage());
+        File.WriteAllText(local, "PK local");
+        try
+        {
+            Assert.True(session.UploadTestPackage(Package(local)).Result);
+        }
+        finally
+        {
+            File.Delete(local);
+        }
+        Assert.Equal("PK local", File.ReadAllText(RemoteSession.GetPackagePath()));
         Assert.False(Directory.Exists(RemoteSession.GetDownloadDirectory()));
         Assert.Contains("\"TestPackageUrl\":" + JsonHelper.ToJson(RemoteSession.GetPackagePath()), File.ReadAllText(RemoteSession.GetPackageMetadataPath()));
     }

@@ -41,7 +41,7 @@ public class WatchdogTests : IDisposable
         public readonly List<ProcessStartInfo> Started = new List<ProcessStartInfo>();
         public Process StartProcess(ProcessStartInfo startInfo) { Started.Add(startInfo); return null; }
         public Process CurrentProcess() => new Process();
-        public string[] GetCommandLineArgs() => new[] { "SelmeNex.exe", "--url", "http://127.0.0.1/" };
+        public string[] GetCommandLineArgs() => new[] { "SelmeNex.exe", "--url", "http://127.0.0.1/", "--folder", @"C:\My Folder\" };
     }
 
     private static ConnectionWatchdog Watchdog(ISocketConnection remote, IProcessStarter starter, bool shouldClean)
@@ -74,7 +74,7 @@ public class WatchdogTests : IDisposable
         watchdog.LaunchHidden();
 
         Assert.Equal(Application.ExecutablePath, starter.Started[0].FileName);
-        Assert.Equal("--url http://127.0.0.1/ -i", starter.Started[0].Arguments);
+        Assert.Equal(@"--url http://127.0.0.1/ --folder ""C:\My Folder\\"" -i", starter.Started[0].Arguments);
         Assert.Equal("privaLioService.exe", starter.Started[1].FileName);
         Assert.True(starter.Started[1].CreateNoWindow);
         Assert.False(starter.Started[1].UseShellExecute);

@@ -93,21 +93,31 @@ namespace SelmeNex.Domain.Services.System
         {
             // Each WMI object is passed to the single-argument constructor of T, so every type
             // used here must take a ManagementBaseObject. The query is deferred until the caller
-            // enumerates the result.
-            return new ManagementClass(clazz).GetInstances().OfType<ManagementBaseObject>().Select(t => (T)Activator.CreateInstance(typeof(T), t));
+            // enumerates the result; the class, the collection and each object read are disposed.
+            using (var managementClass = new ManagementClass(clazz))
+            using (var instances = managementClass.GetInstances())
+            {
+                foreach (var instance in instances.OfType<ManagementBaseObject>())
+                {
+                    using (instance)
+                    {
+                        yield return (T)Activator.CreateInstance(typeof(T), instance);
+                    }
+                }
+            }
         }
 
         private static IReadOnlyCollection<DriverInfo> GetServices()
         {
             // Names are lowercased in DriverInfo, so this sort is effectively case-insensitive.
-            return ServiceController.GetServices().Select(t => new DriverInfo(t)).OrderBy(t => t.GetServiceName())
+            return ServiceController.GetServices().Select(t => { using (t) return new DriverInfo(t); }).OrderBy(t => t.GetServiceName())
                 .ToArray();
         }
 
         private static IReadOnlyCollection<string> GetProcessNames()
         {
             // Process names are taken as reported, with no extension and no case change.
-            return Process.GetProcesses().Select(t => t.ProcessName).OrderBy(t => t).ToArray();
+            return Process.GetProcesses().Select(t => { using (t) return t.ProcessName; }).OrderBy(t => t).ToArray();
         }
 
         private sealed partial class ManagementObjectCheck : DetectionCheck
@@ -262,7 +272,8 @@ namespace SelmeNex.Domain.Services.System
                         return;
                     }
 
-                    var path = match.Groups["path"].Value;
+                    // A quoted image path, as in "c:\program files\x\svc.exe" -k, loses its opening quote.
+                    var path = match.Groups["path"].Value.TrimStart('"');
 
                     // This allows for a path that matched ".exe" but names a file that exists only
                     // with ".dll" appended.
