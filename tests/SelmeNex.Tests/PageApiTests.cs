@@ -6,21 +6,8 @@ using SelmeNex.Domain.Interfaces;
 using Xunit;
 
 [Collection("Static state")]
-public class PageApiTests : IDisposable
+public class PageApiTests : DataFolderTest
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "selmenex-page-" + Guid.NewGuid().ToString("N"));
-    private readonly string previous = ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder;
-
-    public PageApiTests()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = folder;
-    }
-
-    public void Dispose()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = previous;
-        DirectoryHelper.DeleteDirectory(folder);
-    }
 
     [Fact]
     public async Task SystemInfoAnswersAndKeepsTheVersionAsTheHostCallsIt()

@@ -74,13 +74,13 @@ public class RemoteCollection : ICollectionFixture<StandInServer> { }
 /// Settings in a fresh data folder; the package files under CommonApplicationData are removed
 /// before and after each test.
 /// </summary>
-public abstract class RemoteFilesTest : IDisposable
+public abstract class DataFolderTest : IDisposable
 {
-    private readonly string data = Path.Combine(Path.GetTempPath(), "selmenex-" + Guid.NewGuid().ToString("N"));
+    protected readonly string data = Path.Combine(Path.GetTempPath(), "selmenex-" + Guid.NewGuid().ToString("N"));
     private readonly string appFolder = ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder;
     private readonly string remoteFolder = ConfigRepositoryBase<RemoteClientConfig, IRemoteConfig>.DataFolder;
 
-    protected RemoteFilesTest()
+    protected DataFolderTest()
     {
         ConfigRepositoryBase<RemoteClientConfig, IRemoteConfig>.DataFolder = data;
         ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = data;
@@ -122,7 +122,7 @@ public abstract class RemoteFilesTest : IDisposable
 }
 
 [Collection("Remote")]
-public class RemoteClientTests : RemoteFilesTest
+public class RemoteClientTests : DataFolderTest
 {
     private readonly StandInServer server;
 

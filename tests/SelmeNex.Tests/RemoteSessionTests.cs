@@ -6,7 +6,7 @@ using SelmeNex.Domain.Interfaces.Remote;
 using Xunit;
 
 [Collection("Remote")]
-public class RemoteSessionTests : RemoteFilesTest
+public class RemoteSessionTests : DataFolderTest
 {
     private readonly StandInServer server;
 

@@ -5,24 +5,8 @@ using SelmeNex.Domain.Interfaces.Remote;
 using Xunit;
 
 [Collection("Static state")]
-public class SettingsTests : IDisposable
+public class SettingsTests : DataFolderTest
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "selmenex-settings-" + Guid.NewGuid().ToString("N"));
-    private readonly string appFolder = ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder;
-    private readonly string remoteFolder = ConfigRepositoryBase<RemoteClientConfig, IRemoteConfig>.DataFolder;
-
-    public SettingsTests()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = folder;
-        ConfigRepositoryBase<RemoteClientConfig, IRemoteConfig>.DataFolder = folder;
-    }
-
-    public void Dispose()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = appFolder;
-        ConfigRepositoryBase<RemoteClientConfig, IRemoteConfig>.DataFolder = remoteFolder;
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
-    }
 
     [Fact]
     public void StoresSaveAndLoadAgain()

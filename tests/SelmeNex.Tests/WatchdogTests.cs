@@ -9,21 +9,8 @@ using SelmeNex.Domain.Interfaces;
 using Xunit;
 
 [Collection("Static state")]
-public class WatchdogTests : IDisposable
+public class WatchdogTests : DataFolderTest
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "selmenex-watchdog-" + Guid.NewGuid().ToString("N"));
-    private readonly string dataFolder = ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder;
-
-    public WatchdogTests()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = folder;
-    }
-
-    public void Dispose()
-    {
-        ConfigRepositoryBase<AppConfig, IDeviceSettingsReadOnly>.DataFolder = dataFolder;
-        if (Directory.Exists(folder)) Directory.Delete(folder, true);
-    }
 
     private sealed class FakeRemote : ISocketConnection
     {
@@ -83,17 +70,17 @@ public class WatchdogTests : IDisposable
     [Fact]
     public void PathDeleterReportsOnlyAFolderItCannotDelete()
     {
-        var done = Directory.CreateDirectory(Path.Combine(folder, "done")).FullName;
+        var done = Directory.CreateDirectory(Path.Combine(data, "done")).FullName;
         File.WriteAllText(Path.Combine(done, "a.tmp"), "a");
-        var file = Path.Combine(folder, "file.tmp");
+        var file = Path.Combine(data, "file.tmp");
         File.WriteAllText(file, "f");
 
-        Assert.False(PathDeleter.DeletePaths(new[] { done, file, Path.Combine(folder, "missing") }));
+        Assert.False(PathDeleter.DeletePaths(new[] { done, file, Path.Combine(data, "missing") }));
         Assert.False(Directory.Exists(done));
         Assert.True(File.Exists(file));
 
         // As root only the immutable flag stops a delete.
-        var locked = Directory.CreateDirectory(Path.Combine(folder, "locked")).FullName;
+        var locked = Directory.CreateDirectory(Path.Combine(data, "locked")).FullName;
         var kept = Path.Combine(locked, "kept.tmp");
         File.WriteAllText(kept, "k");
         Process.Start("chattr", "+i \"" + kept + "\"").WaitForExit();
