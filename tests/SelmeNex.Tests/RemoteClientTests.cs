@@ -42,6 +42,7 @@ public sealed class StandInServer : IDisposable
         node.OutputDataReceived += (s, e) => { if (e.Data != null) lock (lines) lines.Add(e.Data); };
         node.BeginOutputReadLine();
         WaitFor(0, "listening ssdp");
+        WaitFor(0, "listening http");
         Url = Regex.Match(Output, @"on (http://127\.0\.0\.1:\d+)/").Groups[1].Value;
     }
 
@@ -181,7 +182,11 @@ public class RemoteClientTests : DataFolderTest
         using (var transport = new SocketIoTransport(server.Url, socket, new HttpClientProvider(new HttpClient())))
         {
             var package = transport.Observe("testPackage").FirstAsync().ToTask();
+            var connected = new ManualResetEventSlim();
+            socket.On(Socket.EVENT_CONNECT, () => connected.Set());
             socket.Open();
+            // As the watcher does, the first call waits for the connection.
+            Assert.True(connected.Wait(10000));
 
             var paired = transport.InvokeAsync("pair", new PairRequest { deviceId = "d-7" }).Result;
             Assert.True((bool)((JObject)paired.Single())["accepted"]);
