@@ -183,7 +183,7 @@ public class RemoteClientTests : DataFolderTest
         {
             var package = transport.Observe("testPackage").FirstAsync().ToTask();
             var connected = new ManualResetEventSlim();
-            socket.On(Socket.EVENT_CONNECT, () => connected.Set());
+            socket.On(Quobject.SocketIoClientDotNet.Client.Socket.EVENT_CONNECT, () => connected.Set());
             socket.Open();
             // As the watcher does, the first call waits for the connection.
             Assert.True(connected.Wait(10000));
