@@ -178,7 +178,8 @@ public class RemoteClientTests : DataFolderTest
     public void SocketIoTransport_ReturnsAcks_AnswersEvents_AndPostsTooltipMessagesOverHttp()
     {
         var from = server.Count;
-        var socket = new SocketIoFactory().CreateSocket(server.Url, new IO.Options { ForceNew = true, AutoConnect = false });
+        // On WebSocket from the start, no call is lost while the transport is upgraded.
+        var socket = new SocketIoFactory().CreateSocket(server.Url, new IO.Options { ForceNew = true, AutoConnect = false, Transports = System.Collections.Immutable.ImmutableList.Create("websocket") });
         using (var transport = new SocketIoTransport(server.Url, socket, new HttpClientProvider(new HttpClient())))
         {
             var package = transport.Observe("testPackage").FirstAsync().ToTask();
@@ -188,8 +189,9 @@ public class RemoteClientTests : DataFolderTest
             // As the watcher does, the first call waits for the connection.
             Assert.True(connected.Wait(10000));
 
-            var paired = transport.InvokeAsync("pair", new PairRequest { deviceId = "d-7" }).Result;
-            Assert.True((bool)((JObject)paired.Single())["accepted"]);
+            var paired = transport.InvokeAsync("pair", new PairRequest { deviceId = "d-7" });
+            Assert.True(paired.Wait(10000) && package.Wait(10000));
+            Assert.True((bool)((JObject)paired.Result.Single())["accepted"]);
             Assert.Equal("testPackage", package.Result.GetEventName());
             package.Result.Reply(new object[] { new PrepareResult { deviceId = "d-7", testPackageId = "pkg-1" } });
             server.WaitFor(from, "ack testPackage [{\"deviceId\":\"d-7\",\"testPackageId\":\"pkg-1\"}]");
