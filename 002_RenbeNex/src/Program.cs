@@ -88,7 +88,7 @@ internal static class Program
     {
         try
         {
-            ("Virtual machine: " + (new VmDetector().DetectAsync()?.ToString() ?? "none")).LogInfo();
+            ("Virtual machine: " + (new VmDetector().Detect()?.ToString() ?? "none")).LogInfo();
         }
         catch (Exception e)
         {

@@ -367,7 +367,7 @@ internal interface IProgressForm : IForm, IDisposable {
 }
 
 internal interface INullableKeyProvider {
-    OptionalKeyState? GetKey();
+    VirtualMachineKind? GetKey();
 }
 
 public interface IRemoteEvents {

@@ -11,12 +11,12 @@ public class VmDetectorTests
     private const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
     [Fact]
-    public void DetectAsync_ThrowsUnderMonoBecauseWmiIsWindowsOnly_AndCachesThatFailure()
+    public void Detect_ThrowsUnderMonoBecauseWmiIsWindowsOnly_AndCachesThatFailure()
     {
         if (Environment.OSVersion.Platform == PlatformID.Win32NT) return;
-        var first = Record.Exception(() => new VmDetector().DetectAsync());
+        var first = Record.Exception(() => new VmDetector().Detect());
         Assert.IsType<NotImplementedException>(first);
-        Assert.Same(first, Record.Exception(() => new VmDetector().DetectAsync()));
+        Assert.Same(first, Record.Exception(() => new VmDetector().Detect()));
     }
 
     // A source is "Class.field=value" (a WMI object or service as read, holding what its check reads) or "process=name".
@@ -40,7 +40,7 @@ public class VmDetectorTests
     [Fact]
     public void ACheckThatThrowsCountsAsNoMatch()
     {
-        // Null collections make the enumerating checks throw; bzi must turn that into no match for each of them.
+        // Null collections make the enumerating checks throw; Matches must turn that into no match for each of them.
         Assert.Null(Detect(FormatterServices.GetUninitializedObject(Nested("EnvironmentDetectionContext"))));
     }
 
@@ -50,7 +50,7 @@ public class VmDetectorTests
         foreach (var entry in (IEnumerable)typeof(VmDetector).GetField("Detectors", Any).GetValue(null))
         {
             var check = entry.GetType().GetProperty("Value").GetValue(entry);
-            if ((bool)check.GetType().GetMethod("bzi").Invoke(check, new[] { context }))
+            if ((bool)check.GetType().GetMethod("Matches").Invoke(check, new[] { context }))
                 return entry.GetType().GetProperty("Key").GetValue(entry).ToString();
         }
         return null;

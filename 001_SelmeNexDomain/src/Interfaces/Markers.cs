@@ -58,7 +58,7 @@ enum SecondaryKey : byte { }
 /// <summary>
 /// A disk capability code as WMI reports it.
 /// </summary>
-enum qu : ushort { }
+enum DiskCapability : ushort { }
 
 /// <summary>
 /// An entry of the process settings; none are defined yet.

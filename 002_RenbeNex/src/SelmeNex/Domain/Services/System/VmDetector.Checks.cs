@@ -5,7 +5,7 @@ using System.Globalization;
 using System.Linq;
 using System.Management;
 
-internal enum OptionalKeyState
+internal enum VirtualMachineKind
 {
     VMwareVirtualHardDisk,
     VMwareVirtualScsiDisk,
@@ -16,9 +16,9 @@ internal enum OptionalKeyState
     SandBoxie
 }
 
-internal interface IOptionalKeyProvider
+internal interface IVirtualMachineDetector
 {
-    OptionalKeyState? DetectAsync();
+    VirtualMachineKind? Detect();
 }
 
 namespace SelmeNex.Domain.Services.System
@@ -32,7 +32,7 @@ namespace SelmeNex.Domain.Services.System
             /// test that throws ends this check as no match, so one faulty check never stops the
             /// others from running.
             /// </summary>
-            public bool bzi(EnvironmentDetectionContext context)
+            public bool Matches(EnvironmentDetectionContext context)
             {
                 try
                 {
@@ -55,23 +55,23 @@ namespace SelmeNex.Domain.Services.System
 
         private abstract partial class ManagementObjectBase
         {
-            protected Dictionary<string, object> bwr() => properties;
+            protected Dictionary<string, object> PropertyMap() => properties;
 
             /// <summary>
             /// Reads a property (WMI names are case-insensitive) as trimmed text; null when the
             /// object has no such property or its value is null.
             /// </summary>
-            protected static string bwr(ManagementBaseObject obj, string name)
+            protected static string ReadProperty(ManagementBaseObject obj, string name)
             {
                 var property = obj.Properties.Cast<PropertyData>()
                     .FirstOrDefault(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase));
-                return bwr(property?.Value)?.Trim();
+                return ToText(property?.Value)?.Trim();
             }
 
             /// <summary>
             /// Array values (such as a BIOS version list) are joined with ", "; null stays null.
             /// </summary>
-            protected static string bwr(object value)
+            protected static string ToText(object value)
             {
                 if (value == null)
                 {

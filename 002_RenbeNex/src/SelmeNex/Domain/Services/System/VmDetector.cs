@@ -11,17 +11,17 @@ using Microsoft.Win32;
 
 namespace SelmeNex.Domain.Services.System
 {
-    internal sealed partial class VmDetector : IOptionalKeyProvider
+    internal sealed partial class VmDetector : IVirtualMachineDetector
     {
-        private static readonly IReadOnlyDictionary<OptionalKeyState, DetectionCheck> Detectors = new Dictionary<OptionalKeyState, DetectionCheck>
+        private static readonly IReadOnlyDictionary<VirtualMachineKind, DetectionCheck> Detectors = new Dictionary<VirtualMachineKind, DetectionCheck>
         {
-            {OptionalKeyState.VMwareVirtualHardDisk, new ComputerSystemCheck() },
-            {OptionalKeyState.VMwareVirtualScsiDisk, new ManagementObjectCheck() },
-            {OptionalKeyState.VirtualBox, new HardwareCheck() },
-            {OptionalKeyState.HyperV, new DeviceDriverCheck() },
-            {OptionalKeyState.Parallels, new MotherboardCheck() },
-            {OptionalKeyState.XenOrcitrix, new BiosVendorCheck() },
-            {OptionalKeyState.SandBoxie, new ServiceCheck() }
+            {VirtualMachineKind.VMwareVirtualHardDisk, new ComputerSystemCheck() },
+            {VirtualMachineKind.VMwareVirtualScsiDisk, new ManagementObjectCheck() },
+            {VirtualMachineKind.VirtualBox, new HardwareCheck() },
+            {VirtualMachineKind.HyperV, new DeviceDriverCheck() },
+            {VirtualMachineKind.Parallels, new MotherboardCheck() },
+            {VirtualMachineKind.XenOrcitrix, new BiosVendorCheck() },
+            {VirtualMachineKind.SandBoxie, new ServiceCheck() }
         };
 
         /// <summary>
@@ -29,34 +29,33 @@ namespace SelmeNex.Domain.Services.System
         /// callers wait for that single run, and every later call returns the cached result,
         /// including null.
         /// </summary>
-        private static readonly Lazy<OptionalKeyState?> detectedVmCache = new Lazy<OptionalKeyState?>(DetectVm, LazyThreadSafetyMode.ExecutionAndPublication);
+        private static readonly Lazy<VirtualMachineKind?> detectedVmCache = new Lazy<VirtualMachineKind?>(DetectVm, LazyThreadSafetyMode.ExecutionAndPublication);
 
         /// <summary>
-        /// Despite the name this call is synchronous, and the first call blocks while all WMI
-        /// queries, the service scan and the process scan run.
+        /// The first call blocks while all WMI queries, the service scan and the process scan run.
         /// </summary>
-        public OptionalKeyState? DetectAsync() => detectedVmCache.Value;
+        public VirtualMachineKind? Detect() => detectedVmCache.Value;
 
         /// <summary>
         /// Returns the key of the first check that reports a match, or null when none does. The
         /// dictionary's enumeration order decides which key wins when several checks match, so the
         /// order of entries matters.
         /// </summary>
-        private static OptionalKeyState? DetectVm()
+        private static VirtualMachineKind? DetectVm()
         {
             // The context is built once and shared by every check, so each WMI class, service and
             // process is read only once per detection.
             var ctx = CreateContext();
             foreach (var component in Detectors)
             {
-                if (component.Value.bzi(ctx))
+                if (component.Value.Matches(ctx))
                 {
                     return component.Key;
                 }
             }
 
             // Null means no check matched.
-            return default(OptionalKeyState?);
+            return default(VirtualMachineKind?);
         }
 
         private static EnvironmentDetectionContext CreateContext()
@@ -146,14 +145,14 @@ namespace SelmeNex.Domain.Services.System
                 properties = new Dictionary<string, object>();
                 foreach (var p in obj.Properties)
                 {
-                    bwr().Add(p.Name, p.Value);
+                    PropertyMap().Add(p.Name, p.Value);
                 }
 
-                name = bwr(obj, ResourceStrings2.awt(1517529187));
-                manufacturer = bwr(obj, ResourceStrings2.awt(1517529237));
-                model = bwr(obj, ResourceStrings2.awt(1517529240));
-                version = bwr(obj, ResourceStrings2.awt(1517529271));
-                serialNumber = bwr(obj, ResourceStrings2.awt(1517529275));
+                name = ReadProperty(obj, ResourceStrings2.awt(1517529187));
+                manufacturer = ReadProperty(obj, ResourceStrings2.awt(1517529237));
+                model = ReadProperty(obj, ResourceStrings2.awt(1517529240));
+                version = ReadProperty(obj, ResourceStrings2.awt(1517529271));
+                serialNumber = ReadProperty(obj, ResourceStrings2.awt(1517529275));
             }
         }
 
@@ -163,7 +162,7 @@ namespace SelmeNex.Domain.Services.System
 
             public BiosInfo(ManagementBaseObject obj) : base(obj)
             {
-                biosVersion = bwr(obj, ResourceStrings2.awt(1517529915));
+                biosVersion = ReadProperty(obj, ResourceStrings2.awt(1517529915));
             }
 
             public string GetBiosVersion() => biosVersion;
@@ -175,7 +174,7 @@ namespace SelmeNex.Domain.Services.System
 
         private sealed partial class DiskDriveInfo : ManagementObjectBase
         {
-            private readonly IEnumerable<qu> diskDrives;
+            private readonly IEnumerable<DiskCapability> diskCapabilities;
             private readonly string diskModel;
             private readonly string diskFirmware;
 
@@ -184,11 +183,11 @@ namespace SelmeNex.Domain.Services.System
                 // This throws if the property is absent or null, because Select is then called on
                 // null.
                 var capabilities = (ushort[])obj[ResourceStrings2.awt(1517529257)];
-                // Each raw ushort value is cast to qu and copied into an array, so the values are
+                // Each raw ushort value is cast to DiskCapability and copied into an array, so the values are
                 // read once here.
-                diskDrives = capabilities.Select(c => (qu)c).ToArray();
-                diskModel = bwr(obj, ResourceStrings2.awt(1517529295));
-                diskFirmware = bwr(obj, ResourceStrings2.awt(1517529338));
+                diskCapabilities = capabilities.Select(c => (DiskCapability)c).ToArray();
+                diskModel = ReadProperty(obj, ResourceStrings2.awt(1517529295));
+                diskFirmware = ReadProperty(obj, ResourceStrings2.awt(1517529338));
             }
         }
 
@@ -198,7 +197,7 @@ namespace SelmeNex.Domain.Services.System
 
             public BaseBoardInfo(ManagementBaseObject obj) : base(obj)
             {
-                baseBoardProduct = bwr(obj, ResourceStrings2.awt(1517529896));
+                baseBoardProduct = ReadProperty(obj, ResourceStrings2.awt(1517529896));
             }
 
             public string GetBaseBoardProduct() => baseBoardProduct;
@@ -217,7 +216,7 @@ namespace SelmeNex.Domain.Services.System
                 var model = obj[ResourceStrings2.awt(1517529324)];
                 // Lowercased so later comparisons need no case handling; a missing value becomes
                 // an empty string rather than null.
-                computerSystemModel = model != null ? bwr(model).ToLowerInvariant() : string.Empty;
+                computerSystemModel = model != null ? ToText(model).ToLowerInvariant() : string.Empty;
             }
         }
 
