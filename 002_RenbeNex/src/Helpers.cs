@@ -107,12 +107,12 @@ internal static class DirectoryHelper
 /// <summary>
 /// Options of a download; none are defined yet.
 /// </summary>
-internal sealed class hc { }
+internal sealed class DownloadOptions { }
 
 /// <summary>
 /// A file to download and where to keep it.
 /// </summary>
-internal sealed class gc
+internal sealed class DownloadRequest
 {
     public string Url { get; set; }
     public string Path { get; set; }
@@ -123,7 +123,7 @@ internal static class HttpDownloadExtensions
     /// <summary>
     /// Streams the answer into the file, reporting the share done (0 to 1) when the size is known.
     /// </summary>
-    public static async Task DownloadFileAsync(HttpClient client, string url, string path, Action<float> progress, CancellationToken token, hc options)
+    public static async Task DownloadFileAsync(HttpClient client, string url, string path, Action<float> progress, CancellationToken token, DownloadOptions options)
     {
         using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead, token))
         {

@@ -136,9 +136,9 @@ internal sealed class PackageDownloader : IPackageDownloader, IDownloader
 
     public ITestPackageInfo Configure() => (ITestPackageInfo)deviceInfo.Config();
 
-    public void Download(gc source) => Download(source.Url, source.Path, null, CancellationToken.None).Wait();
+    public void Download(DownloadRequest source) => Download(source.Url, source.Path, null, CancellationToken.None).Wait();
 
-    public async Task Download(string url, string path, Action<float> progress, CancellationToken cancellationToken, hc options)
+    public async Task Download(string url, string path, Action<float> progress, CancellationToken cancellationToken, DownloadOptions options)
     {
         Interlocked.Increment(ref running);
         try

@@ -2,14 +2,14 @@ using System;
 
 public interface IPropertyBag
 {
-    string Log();
-    void Log(string message);
+    string GetChannelName();
+    void SetChannelName(string name);
     /// <summary>
-    /// safeForProd marks messages that may be kept in production logs.
+    /// Hands the value and its flag to the subscribed handler.
     /// </summary>
-    void Log(string message, bool safeForProd);
+    void Publish(string value, bool flag);
     /// <summary>
-    /// The builder receives a message and its safeForProd flag.
+    /// The handler receives each published value and its flag.
     /// </summary>
-    void Log(Action<string, bool> buildLogString);
+    void Subscribe(Action<string, bool> handler);
 }

@@ -161,7 +161,7 @@ internal sealed class TestPackageManager : IRemoteService
 
     public Task<bool> ApplyServerUrl(string url)
     {
-        propertyBag?.Log(url, true);
+        propertyBag?.Publish(url, true);
         return Task.FromResult(true);
     }
 
@@ -176,7 +176,7 @@ internal sealed class TestPackageManager : IRemoteService
         // is called again.
         stateStore.Subscribe(config => config.RemoteUrl = null);
         ClearTestPackage();
-        propertyBag?.Log(string.Empty, false);
+        propertyBag?.Publish(string.Empty, false);
     }
 
     public void SetResult(bool relaunch = true)

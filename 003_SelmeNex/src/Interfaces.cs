@@ -314,8 +314,8 @@ internal interface IIntSnapshot : IStartable {
 internal interface IProcessSettings {
     bool IsEnabled();
     void IsEnabled(bool enabled);
-    void IsEnabled(dg item);
-    void Remove(dg item);
+    void IsEnabled(ProcessSettingEntry item);
+    void Remove(ProcessSettingEntry item);
 }
 
 internal interface IProcessStarter {
@@ -335,8 +335,8 @@ internal interface IRegistryReader {
 }
 
 internal interface IPackageDownloader {
-    void Download(gc source);
-    Task Download(string url, string path, Action<float> progress, CancellationToken cancellationToken, hc options);
+    void Download(DownloadRequest source);
+    Task Download(string url, string path, Action<float> progress, CancellationToken cancellationToken, DownloadOptions options);
     Task<string> Download(string url, string path, Action<float> progress, CancellationToken cancellationToken);
     bool IsBusy();
 }

@@ -63,4 +63,4 @@ enum DiskCapability : ushort { }
 /// <summary>
 /// An entry of the process settings; none are defined yet.
 /// </summary>
-sealed class dg { }
+sealed class ProcessSettingEntry { }
