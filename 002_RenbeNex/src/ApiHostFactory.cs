@@ -31,7 +31,7 @@ internal sealed class ApiHostFactory : IApiHostFactory
 
     public IApiHost Create(string url, string title)
     {
-        var host = new IChromeHost(browserFactory.CreateBrowser(url, title, requestHandler));
+        var host = new ChromeHost(browserFactory.CreateBrowser(url, title, requestHandler));
         var page = new BrowserHost(host);
         host.RegisterApi(page);
         host.SendRequest(page);

@@ -11,7 +11,7 @@ using CefSharp.WinForms;
 /// </summary>
 internal sealed class BrowserFactory : IBrowserFactory
 {
-    public IBrowserBridge2 CreateBrowser(string url, string title, IRequestHandler requestHandler)
+    public IBrowserWindow CreateBrowser(string url, string title, IRequestHandler requestHandler)
     {
         return new BrowserWindow(url, title, requestHandler);
     }
@@ -20,7 +20,7 @@ internal sealed class BrowserFactory : IBrowserFactory
 /// <summary>
 /// The main window. The page's object is registered on the browser under the name "host".
 /// </summary>
-internal sealed class BrowserWindow : Form, IBrowserBridge2, IForm
+internal sealed class BrowserWindow : Form, IBrowserWindow, IForm
 {
     private readonly ChromiumWebBrowser browser;
     private readonly Subject<string> values = new Subject<string>();
@@ -57,12 +57,10 @@ internal sealed class BrowserWindow : Form, IBrowserBridge2, IForm
 
     public Control BrowserControl() => browser;
 
-    public new void Reload() => browser.Reload();
+    public void Reload() => browser.Reload();
 
     public IObservable<bool> ObserveState()
     {
         return Observable.FromEventPattern<LoadingStateChangedEventArgs>(h => browser.LoadingStateChanged += h, h => browser.LoadingStateChanged -= h).Select(e => e.EventArgs.IsLoading);
     }
-
-    void IForm.Close2() => Close();
 }

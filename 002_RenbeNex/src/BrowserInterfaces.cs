@@ -3,7 +3,7 @@ using System.Threading.Tasks;
 using CefSharp;
 using SelmeNex.Domain.Interfaces;
 
-internal interface IBrowserBridge2
+internal interface IBrowserWindow
 {
     /// <summary>
     /// Sends through the given browser host.
@@ -27,7 +27,7 @@ internal interface IBrowserFactory
     /// <summary>
     /// requestHandler is passed to CefSharp to intercept the browser's requests.
     /// </summary>
-    IBrowserBridge2 CreateBrowser(string url, string title, IRequestHandler requestHandler);
+    IBrowserWindow CreateBrowser(string url, string title, IRequestHandler requestHandler);
 }
 
 public interface IApiHost
@@ -92,11 +92,11 @@ internal interface IToggleState
 {
     bool IsEnabled();
     void SetEnabled(bool enabled);
-    void SetItems(IDeviceItem[] items);
+    void SetItems(DeviceItem[] items);
     /// <summary>
     /// SetItems and LoadItems both take device items; their difference lies in the implementation.
     /// </summary>
-    void LoadItems(IDeviceItem[] items);
+    void LoadItems(DeviceItem[] items);
 }
 
 /// <summary>

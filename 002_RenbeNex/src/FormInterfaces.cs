@@ -7,10 +7,6 @@ public partial interface IForm : IDisposable
 {
     void Show();
     /// <summary>
-    /// Close2 is used to close a form through this contract.
-    /// </summary>
-    void Close2();
-    /// <summary>
     /// Runs the delegate through the form, as with Control.Invoke, so UI work stays on the form's
     /// thread.
     /// </summary>

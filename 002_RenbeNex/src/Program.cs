@@ -44,7 +44,7 @@ internal static class Program
         });
         splash.ConnectWithTimeout("Opening " + settings.StartUrl, "window", () =>
         {
-            var host = (IChromeHost)container.GetInstance<IApiHostFactory>().Create(settings.StartUrl, LabelCatalog.DefaultTitle);
+            var host = (ChromeHost)container.GetInstance<IApiHostFactory>().Create(settings.StartUrl, LabelCatalog.DefaultTitle);
             window = host.BrowserControl().FindForm();
             ClearClipboard();
         });

@@ -105,11 +105,6 @@ partial class SplashForm
         Show();
     }
 
-    void IForm.Close2()
-    {
-        Close();
-    }
-
     DialogResult IForm.ShowDialog(IWin32Window owner)
     {
         return ShowDialog(owner);

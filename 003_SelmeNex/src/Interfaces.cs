@@ -227,7 +227,7 @@ internal interface IConfigForm : IForm, IDisposable {
 }
 
 internal interface IRequestContext {
-    IDeviceItem GetRequest();
+    DeviceItem GetRequest();
     void Accept();
     void Reject();
 }
@@ -262,8 +262,8 @@ internal partial interface ISocketClient : ISocketEmitter {
 internal interface IPolicyCollection {
     bool IsEnabled();
     void SetEnabled(bool enabled);
-    void Apply(IDeviceItem[] policies);
-    void Revert(IDeviceItem[] policies);
+    void Apply(DeviceItem[] policies);
+    void Revert(DeviceItem[] policies);
 }
 
 internal interface IKeyboardLayoutService {

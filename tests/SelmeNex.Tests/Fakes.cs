@@ -7,10 +7,10 @@ using System.Windows.Forms;
 using CefSharp;
 
 /// <summary>
-/// A browser window with no control: IChromeHost then runs delegates on the caller's thread. Its
+/// A browser window with no control: ChromeHost then runs delegates on the caller's thread. Its
 /// page answers each sent text at once on a hot stream.
 /// </summary>
-internal sealed class NoBrowser : IBrowserBridge2
+internal sealed class NoBrowser : IBrowserWindow
 {
     private readonly Subject<string> messages = new Subject<string>();
     public void SendMessage(IBrowserHost host) { }

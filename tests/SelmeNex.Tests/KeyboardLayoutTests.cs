@@ -26,7 +26,7 @@ public class KeyboardLayoutTests
     public async Task FeedAnswersFromTheCatalogAndReportsChanges_CatalogNeedsUser32()
     {
         var layouts = new Layouts();
-        var host = new IChromeHost(new NoBrowser());
+        var host = new ChromeHost(new NoBrowser());
         var page = new BrowserHost(host);
         host.RegisterApi(page);
         var callback = new PageCallback();

@@ -53,7 +53,7 @@ public class PageApiTests : DataFolderTest
     {
         var level = 0.5f;
         var monitor = new PowerStatusMonitor(() => new BatteryStatus(true, level, null), TimeSpan.FromHours(1));
-        var host = new IChromeHost(new NoBrowser());
+        var host = new ChromeHost(new NoBrowser());
         var page = new BrowserHost(host);
         host.RegisterApi(page);
         var callback = new PageCallback();
@@ -77,7 +77,7 @@ public class PageApiTests : DataFolderTest
     [Fact]
     public async Task ObserveApiCompletesWithTheReplyThatFollowsItsText()
     {
-        var reply = new IChromeHost(new NoBrowser()).ObserveApi("getLatest()");
+        var reply = new ChromeHost(new NoBrowser()).ObserveApi("getLatest()");
 
         Assert.Equal("reply to getLatest()", await reply.Timeout(TimeSpan.FromSeconds(5)));
     }
@@ -86,7 +86,7 @@ public class PageApiTests : DataFolderTest
     public async Task PageRequestIsAnsweredOnTheExceptionCallbackWhenRoutingFails()
     {
         // The API pattern is a hidden string, so here every name ends in the host's error.
-        var page = new BrowserHost(new IChromeHost(new NoBrowser()));
+        var page = new BrowserHost(new ChromeHost(new NoBrowser()));
         var answer = new PageCallback();
         var failure = new PageCallback();
 

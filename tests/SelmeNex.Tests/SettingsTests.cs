@@ -40,15 +40,15 @@ public class SettingsTests : DataFolderTest
     [Fact]
     public void DeviceItemComparesAndHashesBothParts()
     {
-        var item = new IDeviceItem((PrimaryKey)5, (SecondaryKey)2);
-        var same = new IDeviceItem((PrimaryKey)5, (SecondaryKey)2);
-        var swapped = new IDeviceItem((PrimaryKey)2, (SecondaryKey)5);
+        var item = new DeviceItem((PrimaryKey)5, (SecondaryKey)2);
+        var same = new DeviceItem((PrimaryKey)5, (SecondaryKey)2);
+        var swapped = new DeviceItem((PrimaryKey)2, (SecondaryKey)5);
 
         Assert.True(item.Equals(same) && item.Equals((object)same));
         Assert.Equal(item.GetHashCode(), same.GetHashCode());
         Assert.False(item.Equals(swapped) || item.Equals((object)swapped));
         Assert.NotEqual(item.GetHashCode(), swapped.GetHashCode());
-        Assert.True(new IDeviceItem((SecondaryKey)3).Equals(new IDeviceItem(default(PrimaryKey), (SecondaryKey)3)));
+        Assert.True(new DeviceItem((SecondaryKey)3).Equals(new DeviceItem(default(PrimaryKey), (SecondaryKey)3)));
         Assert.False(item.Equals(null) || item.Equals("item"));
     }
 }

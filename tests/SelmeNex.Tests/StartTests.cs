@@ -16,8 +16,6 @@ public class StartTests
         {
             Text = title;
         }
-
-        void IForm.Close2() => Close();
     }
 
     private sealed class SignIn : IAuthCallback

@@ -1,12 +1,12 @@
-internal sealed class IDeviceItem : System.IEquatable<IDeviceItem> {
+internal sealed class DeviceItem : System.IEquatable<DeviceItem> {
     private readonly PrimaryKey primaryKey;
     private readonly SecondaryKey secondaryKey;
-    public IDeviceItem(SecondaryKey second) {
+    public DeviceItem(SecondaryKey second) {
         // Equals a pair built with default(PrimaryKey) explicitly.
         primaryKey = default(PrimaryKey);
         secondaryKey = second;
     }
-    public IDeviceItem(PrimaryKey first, SecondaryKey second) {
+    public DeviceItem(PrimaryKey first, SecondaryKey second) {
         primaryKey = first;
         secondaryKey = second;
     }
@@ -16,7 +16,7 @@ internal sealed class IDeviceItem : System.IEquatable<IDeviceItem> {
     public SecondaryKey Second() {
         return secondaryKey;
     }
-    public bool Equals(IDeviceItem other) {
+    public bool Equals(DeviceItem other) {
         if (other == null) {
             return false;
         }
@@ -33,7 +33,7 @@ internal sealed class IDeviceItem : System.IEquatable<IDeviceItem> {
             return true;
         }
         // The type check rejects other types, so the cast cannot throw.
-        return other.GetType() == GetType() && Equals((IDeviceItem)other);
+        return other.GetType() == GetType() && Equals((DeviceItem)other);
     }
     public override int GetHashCode() {
         // Multiplying by 397 keeps swapped keys from hashing alike, e.g. Second 2, First 5 gives

@@ -5,9 +5,9 @@ using System.Windows.Forms;
 using SelmeNex.Domain.Interfaces;
 
 
-internal sealed class IChromeHost : IApiHost, IDelegateInvoker
+internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 {
-	private readonly IBrowserBridge2 browser;
+	private readonly IBrowserWindow browser;
 
 	private IBrowserBridge bridge;
 
@@ -17,7 +17,7 @@ internal sealed class IChromeHost : IApiHost, IDelegateInvoker
 
 	private readonly global::System.Collections.Generic.Dictionary<string, IApiHandler> handlers = new global::System.Collections.Generic.Dictionary<string, IApiHandler>();
 
-	public IChromeHost(IBrowserBridge2 browser)
+	public ChromeHost(IBrowserWindow browser)
 	{
 		this.browser = browser;
 	}
@@ -193,7 +193,7 @@ internal sealed class IChromeHost : IApiHost, IDelegateInvoker
 	{
 		// A null api is matched as an empty string, so it yields a faulted task instead of a
 		// NullReferenceException.
-		global::System.Text.RegularExpressions.Match match = IChromeHost.ApiPattern.Match(api ?? string.Empty);
+		global::System.Text.RegularExpressions.Match match = ChromeHost.ApiPattern.Match(api ?? string.Empty);
 		if (!match.Success)
 		{
 			// Routing failures come back as faulted tasks, not thrown exceptions, so callers only
