@@ -41,54 +41,54 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 	{
 		// Lock-free add: if another thread replaced the delegate between the read and
 		// CompareExchange, the loop retries with the newer value.
-		EventHandler eventHandler = this.started;
-		EventHandler eventHandler2;
+		EventHandler currentHandlers = this.started;
+		EventHandler expectedHandlers;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)global::System.Delegate.Combine(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, eventHandler2);
+			expectedHandlers = currentHandlers;
+			EventHandler value = (EventHandler)global::System.Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
 		}
-		while (eventHandler != eventHandler2);
+		while (currentHandlers != expectedHandlers);
 	}
 
 	public void RemoveStartedListener(EventHandler handler)
 	{
-		EventHandler eventHandler = this.started;
-		EventHandler eventHandler2;
+		EventHandler currentHandlers = this.started;
+		EventHandler expectedHandlers;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)global::System.Delegate.Remove(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, eventHandler2);
+			expectedHandlers = currentHandlers;
+			EventHandler value = (EventHandler)global::System.Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
 		}
-		while (eventHandler != eventHandler2);
+		while (currentHandlers != expectedHandlers);
 	}
 
 	public void AddEventHandler(EventHandler handler)
 	{
-		EventHandler eventHandler = this.stopped;
-		EventHandler eventHandler2;
+		EventHandler currentHandlers = this.stopped;
+		EventHandler expectedHandlers;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)global::System.Delegate.Combine(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, eventHandler2);
+			expectedHandlers = currentHandlers;
+			EventHandler value = (EventHandler)global::System.Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
 		}
-		while (eventHandler != eventHandler2);
+		while (currentHandlers != expectedHandlers);
 	}
 
 	public void RemoveEventHandler(EventHandler handler)
 	{
-		EventHandler eventHandler = this.stopped;
-		EventHandler eventHandler2;
+		EventHandler currentHandlers = this.stopped;
+		EventHandler expectedHandlers;
 		do
 		{
-			eventHandler2 = eventHandler;
-			EventHandler value = (EventHandler)global::System.Delegate.Remove(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, eventHandler2);
+			expectedHandlers = currentHandlers;
+			EventHandler value = (EventHandler)global::System.Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
 		}
-		while (eventHandler != eventHandler2);
+		while (currentHandlers != expectedHandlers);
 	}
 
 	public global::System.IObservable<string> MessageStream()

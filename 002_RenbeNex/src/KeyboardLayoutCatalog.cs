@@ -41,48 +41,46 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 	private static extern uint GetCurrentThreadId();
 
 	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutList", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	public static extern int GetKeyboardLayoutList(int p0, [global::System.Runtime.InteropServices.Out][global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPArray)] global::System.IntPtr[] p1);
+	public static extern int GetKeyboardLayoutList(int bufferSize, [global::System.Runtime.InteropServices.Out][global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPArray)] global::System.IntPtr[] layoutHandles);
 
 	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayout", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	private static extern global::System.IntPtr GetKeyboardLayout(int p0);
+	private static extern global::System.IntPtr GetKeyboardLayout(int layoutThreadId);
 
 	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "ActivateKeyboardLayout", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	private static extern global::System.IntPtr ActivateKeyboardLayout(global::System.IntPtr p0, int p1);
+	private static extern global::System.IntPtr ActivateKeyboardLayout(global::System.IntPtr layoutHandle, int activationFlags);
 
 	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutName")]
-	private static extern bool GetKeyboardLayoutName([global::System.Runtime.InteropServices.Out] global::System.Text.StringBuilder p0);
+	private static extern bool GetKeyboardLayoutName([global::System.Runtime.InteropServices.Out] global::System.Text.StringBuilder layoutNameBuffer);
 
 	[global::System.Runtime.InteropServices.DllImport("shlwapi.dll", EntryPoint = "SHLoadIndirectString", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Unicode)]
-	private static extern uint SHLoadIndirectString(string p0, global::System.Text.StringBuilder p1, uint p2, global::System.IntPtr p3);
+	private static extern uint SHLoadIndirectString(string indirectSource, global::System.Text.StringBuilder outputBuffer, uint outputSize, global::System.IntPtr reserved);
 
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public void AddStringHandler(EventHandler<string> handler)
 	{
 		// A lock-free add retries CompareExchange until no other thread has changed the handler
 		// list in the meantime.
-		EventHandler<string> eventHandler = layoutChanged;
+		EventHandler<string> currentHandlers = layoutChanged;
 		while (true)
 		{
-			EventHandler<string> eventHandler2 = eventHandler;
-			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Combine(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, eventHandler2);
-			if ((object)eventHandler == eventHandler2)
+			EventHandler<string> expectedHandlers = currentHandlers;
+			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
+			if ((object)currentHandlers == expectedHandlers)
 			{
 				break;
 			}
 		}
 	}
 
-	[global::System.Runtime.CompilerServices.SpecialName]
 	public void RemoveStringHandler(EventHandler<string> handler)
 	{
-		EventHandler<string> eventHandler = layoutChanged;
+		EventHandler<string> currentHandlers = layoutChanged;
 		while (true)
 		{
-			EventHandler<string> eventHandler2 = eventHandler;
-			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Remove(eventHandler2, handler);
-			eventHandler = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, eventHandler2);
-			if ((object)eventHandler == eventHandler2)
+			EventHandler<string> expectedHandlers = currentHandlers;
+			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
+			if ((object)currentHandlers == expectedHandlers)
 			{
 				break;
 			}
@@ -147,18 +145,13 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 			{
 				break;
 			}
-			string text2 = GetCurrentLayoutId();
-			if (!(text == text2))
+			string latestLayoutId = GetCurrentLayoutId();
+			if (!(text == latestLayoutId))
 			{
-				text = text2;
-				KeyboardLayoutCatalog obj = this;
-				// The handler list is copied into a local first so that a handler removed
-				// concurrently cannot cause a null call.
-				EventHandler<string> obj2 = obj.layoutChanged;
-				if (obj2 != null)
-				{
-					obj2(obj, text);
-				}
+				text = latestLayoutId;
+				// The handler list is read once, so a handler removed concurrently cannot cause a
+				// null call.
+				layoutChanged?.Invoke(this, text);
 			}
 		}
 	}

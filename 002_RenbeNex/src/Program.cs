@@ -73,7 +73,7 @@ internal static class Program
     {
         try
         {
-            watchdog.StartInForrgoundMode();
+            watchdog.StartInForegroundMode();
             watchdog.LaunchHidden();
         }
         catch (Exception e)

@@ -17,7 +17,7 @@ public sealed partial class SplashForm : Form, IForm, IProgressForm
     // Display a notification in the bottom right
     public void Connect(string message)
     {
-        lblSummary.Text = String.Format(ResourceStrings3.GetThirdString(), message);
+        lblSummary.Text = String.Format(ReplayStrings.GetSummaryFormat(), message);
     }
 
     // Display a notification and run the action, keeping it visible for at least the given duration (0.3 seconds by default)
@@ -34,18 +34,17 @@ public sealed partial class SplashForm : Form, IForm, IProgressForm
         {
             if (action != null)
             {
-                var tweakValue = action;
-                tweakValue();
+                action();
             }
         }
         catch (Exception err)
         {
             // Show the failure notice and pump once so it is painted before the exception unwinds
             // the caller.
-            lblDetail.Text = ResourceStrings3.GetSecondString();
+            lblDetail.Text = ReplayStrings.GetStartFailedLabel();
             Application.DoEvents();
 
-            throw new Exception(String.Format(ResourceStrings3.GetFirstString(), operation, err.Message), err);
+            throw new Exception(String.Format(ReplayStrings.GetStepFailedFormat(), operation, err.Message), err);
         }
         // Busy-waits for the rest of the minimum time, pumping messages so the window keeps
         // repainting; a step that already took longer than the duration skips this loop.

@@ -23,7 +23,7 @@ internal sealed class ConnectionWatchdog : IBackgroundLauncher
     /// Relaunches the current executable with the same arguments plus "-i"; the current process is
     /// left running.
     /// </summary>
-    public void StartInForrgoundMode()
+    public void StartInForegroundMode()
     {
         ProcessStartInfo processInfo;
         using (var current = _environment.CurrentProcess()) processInfo = current.StartInfo;

@@ -40,7 +40,7 @@ internal abstract class PipeRpcBase
     /// One session: connects, then raises MessageReceived for each message until the other end
     /// closes the pipe.
     /// </summary>
-    protected async Task RunAsync2(CancellationToken token)
+    protected async Task RunSessionAsync(CancellationToken token)
     {
         using (var stream = CreateStream(_pipeName))
         {

@@ -41,7 +41,7 @@ internal class ReconnectingPipeClient : PipeRpcBase
         {
             try
             {
-                await RunAsync2(token);
+                await RunSessionAsync(token);
                 await Task.Delay(_waitInterval, token);
             }
             catch (Exception ex)

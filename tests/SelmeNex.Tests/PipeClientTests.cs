@@ -48,7 +48,7 @@ public class PipeClientTests
 
         protected override async Task RunAsync(CancellationToken token)
         {
-            try { await RunAsync2(token); }
+            try { await RunSessionAsync(token); }
             catch (Exception ex) { RaiseError(ex); }
         }
     }

@@ -57,7 +57,7 @@ public class WatchdogTests : DataFolderTest
         var starter = new FakeStarter();
         var watchdog = Watchdog(new FakeRemote(), starter, false);
 
-        watchdog.StartInForrgoundMode();
+        watchdog.StartInForegroundMode();
         watchdog.LaunchHidden();
 
         Assert.Equal(Application.ExecutablePath, starter.Started[0].FileName);

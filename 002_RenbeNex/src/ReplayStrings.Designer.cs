@@ -7,14 +7,14 @@
 // with the /str option, or rebuild your VS project.
 [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
 [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-internal sealed class ResourceStrings3 {
+internal sealed class ReplayStrings {
     
     private static global::System.Resources.ResourceManager resourceMan;
     
     private static global::System.Globalization.CultureInfo resourceCulture;
     
     [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
-    internal ResourceStrings3() {
+    internal ReplayStrings() {
     }
     
     /// <summary>
@@ -22,7 +22,7 @@ internal sealed class ResourceStrings3 {
     /// </summary>
     internal static global::System.Resources.ResourceManager GetResourceManager() {
         if (object.ReferenceEquals(resourceMan, null)) {
-            global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SelmeNex.ReplayStrings", typeof(ResourceStrings3).Assembly);
+            global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("SelmeNex.ReplayStrings", typeof(ReplayStrings).Assembly);
             resourceMan = temp;
         }
         return resourceMan;
@@ -43,15 +43,15 @@ internal sealed class ResourceStrings3 {
         resourceCulture = value;
     }
     
-    internal static string GetFirstString() {
+    internal static string GetStepFailedFormat() {
         return GetResourceManager().GetString("STR_ReplayApplicationName", resourceCulture);
     }
     
-    internal static string GetSecondString() {
+    internal static string GetStartFailedLabel() {
         return GetResourceManager().GetString("STR_ReplayApplicationName_Beta", resourceCulture);
     }
     
-    internal static string GetThirdString() {
+    internal static string GetSummaryFormat() {
         return GetResourceManager().GetString("STR_UploadQueueSummaryToBeSent", resourceCulture);
     }
 }
