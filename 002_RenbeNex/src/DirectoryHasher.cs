@@ -34,11 +34,7 @@ internal sealed class DirectoryHasher : IUrlResolver
 		{
 			if (Progress != null)
 			{
-				Action<string> action = Progress;
-				Uri uri = BaseUri;
-				string text = path;
-				Uri uri2 = new Uri(text, UriKind.Absolute);
-				action("\t" + uri.MakeRelativeUri(uri2)?.ToString());
+				Progress("\t" + BaseUri.MakeRelativeUri(new Uri(path, UriKind.Absolute))?.ToString());
 			}
 			return path;
 		}
@@ -160,12 +156,12 @@ internal sealed class DirectoryHasher : IUrlResolver
 		context.BaseUri = new Uri(directory, UriKind.Absolute);
 		// Paths are sorted with ordinal-free string order, so the hash depends only on file names
 		// and contents and not on enumeration order.
-		IEnumerable<string> enumerable = Directory.EnumerateFiles(directory, ResourceStrings2.awt(1517523051), SearchOption.AllDirectories).Where(context.IsIncluded).OrderBy((string path) => path)
+		IEnumerable<string> includedFiles = Directory.EnumerateFiles(directory, ResourceStrings2.awt(1517523051), SearchOption.AllDirectories).Where(context.IsIncluded).OrderBy((string path) => path)
 			.Select(context.Report);
-		using SHA256 sHA = SHA256.Create();
-		using ConcatenatedFileStream stream = new ConcatenatedFileStream(enumerable);
+		using SHA256 hasher = SHA256.Create();
+		using ConcatenatedFileStream stream = new ConcatenatedFileStream(includedFiles);
 		// All included files are hashed as one stream, so a change to any file, or to which files
 		// are included, changes the result.
-		return Convert.ToBase64String(sHA.ComputeHash(stream));
+		return Convert.ToBase64String(hasher.ComputeHash(stream));
 	}
 }

@@ -47,8 +47,6 @@ internal sealed class PowerStatusMonitor : IBatteryMonitor, IDisposable
 
     public void RemoveStatusChanged(EventHandler<BatteryStatus> handler) => RemoveBatteryHandler(handler);
 
-    public BatteryStatus AddStatusChanged() => GetBatteryStatus();
-
     public BatteryStatus GetBatteryStatus() => read();
 
     /// <summary>

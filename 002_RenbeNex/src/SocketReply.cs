@@ -9,12 +9,12 @@ internal sealed class SocketReply : IEmitContext
 
     public object Payload { get; }
 
-    public string GetName { get; }
+    public string Name { get; }
 
     public SocketReply(string eventName, object payload, IAck response)
     {
         // Each reply gets a fresh GUID as its name, so no two instances share one.
-        GetName = Guid.NewGuid().ToString();
+        Name = Guid.NewGuid().ToString();
         this.Payload = payload;
         this.EventName = eventName;
         this.response = response;

@@ -55,7 +55,7 @@ internal sealed class TestPackageManager : IRemoteService
         return Path.Combine(GetDataRoot(), "test_package.zip");
     }
 
-    public static string GetTestPackageTempPath()
+    public static string GetTestPackageMetadataPath()
     {
         // Replaces every ".zip" in the path, not just the extension, so a data folder whose name
         // contains ".zip" would also be rewritten.
@@ -257,9 +257,7 @@ internal sealed class TestPackageManager : IRemoteService
         // several events.
         foreach (var host in DefaultScheduler.SplitLines(address))
         {
-            var discovered = new PipeMessage();
-            discovered.Payload = host;
-            DefaultScheduler.Messages.OnNext(discovered);
+            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = host });
         }
     }
 
@@ -268,7 +266,7 @@ internal sealed class TestPackageManager : IRemoteService
         var local = new TestPackage(package.Id, GetTestPackagePath(), package.Password, package.StartUrl, package.ShouldClean, package.ReportProgress);
         // Metadata is written before the copy and points at the fixed package path, not the
         // downloaded file.
-        File.WriteAllText(GetTestPackagePath().Replace(".zip", ".json"), JsonHelper.ToJson(local));
+        File.WriteAllText(GetTestPackageMetadataPath(), JsonHelper.ToJson(local));
 
         // Skipped when the file is already at the package path, since deleting it first would lose
         // the source.
@@ -295,11 +293,11 @@ internal sealed class TestPackageManager : IRemoteService
     public TestPackage LoadTestPackage()
     {
         // Both the zip and its JSON must exist; either one alone is treated as no package.
-        if (!File.Exists(GetTestPackagePath()) || !File.Exists(GetTestPackageTempPath()))
+        if (!File.Exists(GetTestPackagePath()) || !File.Exists(GetTestPackageMetadataPath()))
         {
             return null;
         }
-        return JsonHelper.FromJson<TestPackage>(File.ReadAllText(GetTestPackageTempPath()));
+        return JsonHelper.FromJson<TestPackage>(File.ReadAllText(GetTestPackageMetadataPath()));
     }
 
     public void ClearTestPackage()
@@ -308,9 +306,9 @@ internal sealed class TestPackageManager : IRemoteService
         {
             File.Delete(GetTestPackagePath());
         }
-        if (File.Exists(GetTestPackageTempPath()))
+        if (File.Exists(GetTestPackageMetadataPath()))
         {
-            File.Delete(GetTestPackageTempPath());
+            File.Delete(GetTestPackageMetadataPath());
         }
         stateStore.Subscribe(config => config.NoPackage = true);
     }

@@ -54,39 +54,39 @@ internal sealed class RequestState {
 }
 
 internal sealed partial class RequestHeaderHandler : IRequestHandler {
-	static string User;
+	static string NavigatorHeader;
 	
-	readonly ICredentialsValidator Browser;
+	readonly ICredentialsValidator Authenticator;
 	
-	readonly Lazy<string> Server;
+	readonly Lazy<string> UserAgent;
 	
 	public RequestHeaderHandler( ICredentialsValidator authenticator, IUrlResolver resolver ) {
-		Browser = authenticator;
+		Authenticator = authenticator;
 		// The user agent is computed once, on first use, even when requests arrive on several
 		// threads.
-		Server = new Lazy<string>( () => CreateUserAgent( resolver ), LazyThreadSafetyMode.ExecutionAndPublication );
+		UserAgent = new Lazy<string>( () => CreateUserAgent( resolver ), LazyThreadSafetyMode.ExecutionAndPublication );
 	}
 	
-	public bool OnBeforeBrowse( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, bool user ) {
+	public bool OnBeforeBrowse( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, bool user ) {
 		return false;
 	}
 	
-	public bool OnOpenUrlFromTab( IWebBrowser browser, IBrowser chef, IFrame frame, string address, WindowOpenDisposition opener, bool user ) {
+	public bool OnOpenUrlFromTab( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, string address, WindowOpenDisposition opener, bool user ) {
 		return false;
 	}
 	
-	public bool OnCertificateError( IWebBrowser browser, IBrowser chef, CefErrorCode error, string address, ISslInfo information, IRequestCallback callback ) {
+	public bool OnCertificateError( IWebBrowser browser, IBrowser cefBrowser, CefErrorCode error, string address, ISslInfo information, IRequestCallback callback ) {
 		return false;
 	}
 	
-	public void OnPluginCrashed( IWebBrowser browser, IBrowser chef, string name ) {
+	public void OnPluginCrashed( IWebBrowser browser, IBrowser cefBrowser, string name ) {
 	}
 	
-	public CefReturnValue OnBeforeResourceLoad( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, IRequestCallback callback ) {
+	public CefReturnValue OnBeforeResourceLoad( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, IRequestCallback callback ) {
 		var headers = request.Headers;
 		
 		headers[ "X-Navigator" ] = GetRequestType( request );
-		headers[ "User-Agent" ] = Server.Value;
+		headers[ "User-Agent" ] = UserAgent.Value;
 		// Full culture name then bare language at lower weight, e.g. "de-DE,de;q=0.8". An
 		// invariant UI culture yields an empty name.
 		headers[ "Accept-Language" ] = String.Format( "{0},{1};q=0.8", CultureInfo.CurrentUICulture.Name, CultureInfo.CurrentUICulture.TwoLetterISOLanguageName );
@@ -98,9 +98,9 @@ internal sealed partial class RequestHeaderHandler : IRequestHandler {
 		return CefReturnValue.Continue;
 	}
 	
-	public bool GetAuthCredentials( IWebBrowser browser, IBrowser chef, IFrame frame, bool proxy, string address, int port, string type, string realm, IAuthCallback completion_callback ) {
+	public bool GetAuthCredentials( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, bool proxy, string address, int port, string type, string realm, IAuthCallback completion_callback ) {
 		if( proxy ) {
-			( ( ICredentialsProvider ) Browser ).GetCredentialsAsync().ContinueWith( task => OnCredentialsResolved( browser, completion_callback, task ) );
+			Authenticator.GetCredentialsAsync().ContinueWith( task => OnCredentialsResolved( browser, completion_callback, task ) );
 			
 			// Returning true tells the browser a callback will complete the proxy sign-in; only
 			// proxy challenges are handled, server challenges fall through as false.
@@ -110,50 +110,50 @@ internal sealed partial class RequestHeaderHandler : IRequestHandler {
 		return false;
 	}
 	
-	public bool OnSelectClientCertificate( IWebBrowser browser, IBrowser chef, bool proxy, string host, int port, System.Security.Cryptography.X509Certificates.X509Certificate2Collection certificates, ISelectClientCertificateCallback callback ) {
+	public bool OnSelectClientCertificate( IWebBrowser browser, IBrowser cefBrowser, bool proxy, string host, int port, System.Security.Cryptography.X509Certificates.X509Certificate2Collection certificates, ISelectClientCertificateCallback callback ) {
 		return false;
 	}
 	
-	public void OnRenderProcessTerminated( IWebBrowser browser, IBrowser chef, CefTerminationStatus status ) {
+	public void OnRenderProcessTerminated( IWebBrowser browser, IBrowser cefBrowser, CefTerminationStatus status ) {
 	}
 	
-	public bool OnQuotaRequest( IWebBrowser browser, IBrowser chef, string originurl, long new_size, IRequestCallback callback ) {
+	public bool OnQuotaRequest( IWebBrowser browser, IBrowser cefBrowser, string originurl, long new_size, IRequestCallback callback ) {
 		return false;
 	}
 	
-	public void OnResourceRedirect( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, IResponse response, ref string url ) {
+	public void OnResourceRedirect( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, IResponse response, ref string url ) {
 	}
 	
-	public bool OnProtocolExecution( IWebBrowser browser, IBrowser chef, string url ) {
+	public bool OnProtocolExecution( IWebBrowser browser, IBrowser cefBrowser, string url ) {
 		return false;
 	}
 	
-	public void OnRenderViewReady( IWebBrowser browser, IBrowser chef ) {
+	public void OnRenderViewReady( IWebBrowser browser, IBrowser cefBrowser ) {
 	}
 	
-	public bool OnResourceResponse( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, IResponse response ) {
+	public bool OnResourceResponse( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, IResponse response ) {
 		return false;
 	}
 	
-	public IResponseFilter GetResourceResponseFilter( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, IResponse response ) {
+	public IResponseFilter GetResourceResponseFilter( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, IResponse response ) {
 		return null;
 	}
 	
-	public void OnResourceLoadComplete( IWebBrowser browser, IBrowser chef, IFrame frame, IRequest request, IResponse response, UrlRequestStatus status, long size ) {
+	public void OnResourceLoadComplete( IWebBrowser browser, IBrowser cefBrowser, IFrame frame, IRequest request, IResponse response, UrlRequestStatus status, long size ) {
 	}
 	
 	static string GetRequestType( IRequest request ) {
-		if( User == null ) {
+		if( NavigatorHeader == null ) {
 			// Built once from the first request seen and cached in a static shared by every
 			// handler instance, so later requests all get the same value whatever X-Navigator
 			// header they carry. A null or empty incoming header is dropped, giving just "client";
 			// "a" gives "a; client". The null check is not locked, so concurrent first calls may
 			// each build it.
-			User = String.Join( "; ", new[] { request.Headers[ "X-Navigator" ], "client" }
+			NavigatorHeader = String.Join( "; ", new[] { request.Headers[ "X-Navigator" ], "client" }
 										.Where( item => !String.IsNullOrEmpty( item  ) ) );
 		}
 		
-		return User;
+		return NavigatorHeader;
 	}
 }
 

@@ -77,10 +77,7 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
     {
         foreach (var line in DefaultScheduler.ResolveLines(text, _packageSource))
         {
-            var subject = DefaultScheduler.Messages;
-            var message = new PipeMessage();
-            message.Payload = line;
-            subject.OnNext(message);
+            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = line });
         }
     }
 

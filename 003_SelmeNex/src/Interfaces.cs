@@ -162,7 +162,6 @@ internal interface IStringProperty {
 internal partial interface IBatteryMonitor {
     void AddStatusChanged(EventHandler<BatteryStatus> handler);
     void RemoveStatusChanged(EventHandler<BatteryStatus> handler);
-    BatteryStatus AddStatusChanged();
 }
 
 public partial interface IApiHandler {

@@ -202,10 +202,7 @@ internal sealed class RemoteSession : IRemoteSession
         // Each split line goes out as its own pipe message.
         foreach (var remote in DefaultScheduler.SplitLines(text))
         {
-            var subject = DefaultScheduler.Messages;
-            var message = new PipeMessage();
-            message.Payload = remote;
-            subject.OnNext(message);
+            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = remote });
         }
     }
 
@@ -216,7 +213,7 @@ internal sealed class RemoteSession : IRemoteSession
         // Metadata is written before the copy, so a failed copy can leave metadata without a
         // package.
         EnsureDirectory(GetRootDirectory());
-        File.WriteAllText(GetPackagePath().Replace(".zip", ".temp.zip"), JsonHelper.ToJson(testPackage));
+        File.WriteAllText(GetPackageMetadataPath(), JsonHelper.ToJson(testPackage));
         // Skips the copy when the download already sits at the target path.
         if (downloadedTestPackageLocation != GetPackagePath())
             try

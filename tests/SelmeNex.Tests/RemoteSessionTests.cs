@@ -81,7 +81,7 @@ public class RemoteSessionTests : DataFolderTest
     {
         var container = NewContainer(null);
         var manager = Manager(container);
-        Keep(TestPackageManager.GetTestPackagePath(), TestPackageManager.GetTestPackageTempPath(), "/packages/test_package.zip");
+        Keep(TestPackageManager.GetTestPackagePath(), TestPackageManager.GetTestPackageMetadataPath(), "/packages/test_package.zip");
 
         var failure = Assert.ThrowsAny<Exception>(() => manager.RunTestPackageAsync(Package(packageUrl)).Wait());
         Assert.Equal(error, failure.GetBaseException().Message);
@@ -95,8 +95,8 @@ public class RemoteSessionTests : DataFolderTest
         var manager = Manager(NewContainer(server.Url));
 
         Assert.True(manager.RunTestPackageAsync(Package("/packages/test_package.zip")).Result);
-        Assert.Equal(TestPackageManager.GetTestPackagePath(), JsonHelper.FromJson<TestPackage>(File.ReadAllText(TestPackageManager.GetTestPackageTempPath())).TestPackageUrl);
-        Keep(TestPackageManager.GetTestPackagePath(), TestPackageManager.GetTestPackageTempPath(), "/packages/test_package.zip");
+        Assert.Equal(TestPackageManager.GetTestPackagePath(), JsonHelper.FromJson<TestPackage>(File.ReadAllText(TestPackageManager.GetTestPackageMetadataPath())).TestPackageUrl);
+        Keep(TestPackageManager.GetTestPackagePath(), TestPackageManager.GetTestPackageMetadataPath(), "/packages/test_package.zip");
 
         manager.SetResult(true);
         Assert.Single(Directory.GetFiles(TestPackageManager.GetRemoteCachePath()));

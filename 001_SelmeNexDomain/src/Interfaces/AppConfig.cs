@@ -27,10 +27,9 @@ namespace SelmeNex.Domain.Interfaces
         static string GenerateDeviceId()
         {
             var size = 10;
-            var charSet = "ABCDEFGHJKMNOPQRSTUVWXYZ1234567890";
+            var chars = "ABCDEFGHJKMNOPQRSTUVWXYZ1234567890";
             DateTime start = DateTime.Now;
             string[] randomized = new string[size];
-            string chars = charSet;
             var rand = new Random(GetRandomSeed(start.Ticks));
 
             // Five rounds of two use exactly the 10 slots; another round, or a smaller size, would
