@@ -1,15 +1,3 @@
-using System;
-
-namespace RenbeNex.Contracts
-{
-    /// <summary>
-    /// Marks a message that may cross the service boundary.
-    /// </summary>
-    interface IValidServiceMessage { }
-
-    interface IServiceMessage { }
-}
-
 /// <summary>
 /// Marks a type that is sent as JSON.
 /// </summary>

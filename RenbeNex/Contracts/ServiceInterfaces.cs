@@ -3,6 +3,13 @@ using System;
 namespace RenbeNex.Contracts
 {
     /// <summary>
+    /// Marks a message that may cross the service boundary.
+    /// </summary>
+    interface IValidServiceMessage { }
+
+    interface IServiceMessage { }
+
+    /// <summary>
     /// This is a payload with no data; the message type alone carries the request.
     /// </summary>
     internal partial class DisableRegistryFeaturesClientRequest : IPayload
