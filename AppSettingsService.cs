@@ -53,11 +53,11 @@ internal sealed class AppSettingsService : FeedBase
         {
             ["notifyInteracted"] = new DelegateHandler(new Action(OnNotifyInteracted)),
             ["getAppVersionInfo"] =
-                new AsyncAdapter<GetAppVersionInfoResult>(OnGetAppVersionInfoAsync, null),
+                new AsyncAdapter<GetAppVersionInfoResult>(OnGetAppVersionInfo, null),
             ["getDeviceLinksStatus"] = new AsyncAdapter<DeviceIdentity>(
-                OnGetDeviceLinksStatusAsync, null),
+                OnGetDeviceLinksStatus, null),
             ["setDeviceLinksStatus"] =
-                new AsyncActionHandler<AppVersionRequest>(OnSetDeviceLinksStatusAsync, null),
+                new AsyncActionHandler<AppVersionRequest>(OnSetDeviceLinksStatus, null),
             ["notifyKioskModeChanged"] = new DelegateHandler(new Action(OnKioskModeChanged)),
             ["setKioskMode"] = new DelegateHandler(new Func<string, string>(OnSetKioskMode))
         };
@@ -68,12 +68,12 @@ internal sealed class AppSettingsService : FeedBase
         m_OnInteracted?.Invoke();
     }
 
-    private GetAppVersionInfoResult OnGetAppVersionInfoAsync()
+    private GetAppVersionInfoResult OnGetAppVersionInfo()
     {
         return new GetAppVersionInfoResult(m_AppInfoDirector.GetVersion(), m_AppInfoDirector.GetBuild());
     }
 
-    private DeviceIdentity OnGetDeviceLinksStatusAsync()
+    private DeviceIdentity OnGetDeviceLinksStatus()
     {
         var appConfiguration = m_AppConfigDirector.GetResult();
         var downloadRequest = m_DeviceInfoDirector.Configure();
@@ -84,7 +84,7 @@ internal sealed class AppSettingsService : FeedBase
         return new DeviceIdentity(deviceId, deviceName);
     }
 
-    private void OnSetDeviceLinksStatusAsync(AppVersionRequest args)
+    private void OnSetDeviceLinksStatus(AppVersionRequest args)
     {
         var payloadVersionNumber = args.VersionNumber?.Trim();
         if (payloadVersionNumber == null || !m_VersionNumberRegex.IsMatch(payloadVersionNumber))

@@ -16,7 +16,7 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
     private readonly IRemoteSession _session;
     private readonly DeviceInfoProvider _deviceInfo;
     private readonly IRemoteSettingsProvider _appConfiguration;
-    private readonly IPackageSource _packageSource;
+    private readonly IUnicastAddressSource _packageSource;
     private readonly ICredentialsValidator _credentialsValidator;
     private readonly List<IDisposable> _disposables = new List<IDisposable>();
     /// <summary>
@@ -24,7 +24,7 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
     /// </summary>
     private readonly BehaviorSubject<PairingState> _remoteClientState = new BehaviorSubject<PairingState>(PairingState.Discovery);
 
-    public ConnectionCoordinator(IDeviceWatcher deviceWatcher, IRemoteSettingsProvider appConfiguration, IRemoteSession session, DeviceInfoProvider deviceInfo, IPackageSource packageSource, ICredentialsValidator credentialsValidator)
+    public ConnectionCoordinator(IDeviceWatcher deviceWatcher, IRemoteSettingsProvider appConfiguration, IRemoteSession session, DeviceInfoProvider deviceInfo, IUnicastAddressSource packageSource, ICredentialsValidator credentialsValidator)
     {
         _deviceWatcher = deviceWatcher;
         _session = session;
@@ -60,7 +60,7 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
         // Subscribes once up front so state flows before the first connection event.
         refresh();
 
-        DefaultScheduler.WatchConnection(watcher, _deviceWatcher, _appConfiguration, _session, _deviceInfo)
+        RemoteAddressHub.WatchConnection(watcher, _deviceWatcher, _appConfiguration, _session, _deviceInfo)
             .Subscribe(state =>
             {
                 RemoteClient = state;
@@ -75,9 +75,9 @@ internal sealed class ConnectionCoordinator : IDisposable, ISocketCloser
 
     public void PublishLines(string text)
     {
-        foreach (var line in DefaultScheduler.ResolveLines(text, _packageSource))
+        foreach (var line in RemoteAddressHub.ResolveLines(text, _packageSource))
         {
-            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = line });
+            RemoteAddressHub.Messages.OnNext(new PipeMessage { Payload = line });
         }
     }
 

@@ -12,7 +12,7 @@ using SelmeNex.Domain.Interfaces.Remote;
 using SelmeNex.Domain.Services.Application.Remote;
 
 /// <summary>
-/// The watcher's connection as DefaultScheduler.WatchConnection reports it; it reads the watcher.
+/// The watcher's connection as RemoteAddressHub.WatchConnection reports it; it reads the watcher.
 /// </summary>
 internal sealed class ConnectionState : ISocketConnection
 {

@@ -47,11 +47,11 @@ internal interface IDeviceWatcher {
 }
 
 internal interface IRemoteSession {
-    void SaveTestPackage(TestPackage testPackage, string roomId);
-    void Initialize(bool isPromoted);
+    void SaveTestPackage(TestPackage testPackage, string downloadedTestPackageLocation);
+    void Initialize(bool testDownloaded);
     Task<bool> UploadTestPackage(TestPackage testPackage);
     Task<bool> ApplyLockDown(LockDownBrowserMsg data);
-    Task<bool> ApplySecondaryRemote(SecondaryRemoteInfoMsg data, string roomId);
+    Task<bool> ApplySecondaryRemote(SecondaryRemoteInfoMsg data, string remoteId);
     void PublishOutputLines(string message);
     void PushStatus(ISocketSubscription subscription);
     void UpdateRemoteUrl(string url);
@@ -429,8 +429,8 @@ internal interface ISocketSubscription : IDisposable {
     Task<object[]> Listen(string eventName, object[] args);
 }
 
-internal interface IPackageSource {
-    IEnumerable<PathSettings> UnicastAddresses();
+internal interface IUnicastAddressSource {
+    IEnumerable<UnicastAddress> UnicastAddresses();
 }
 
 internal interface ISocketCloser : IDisposable {

@@ -7,17 +7,17 @@ internal sealed class PipeClientIdentity
     public PipeClientIdentity(PipeStream processesPipe)
     {
         // For any other pipe type both identity properties stay null.
-        if (processesPipe is NamedPipeServerStream)
+        if (processesPipe is NamedPipeServerStream serverPipe)
         {
             TaskCompletionSource<string> sid = new TaskCompletionSource<string>();
 
-            ((NamedPipeServerStream)processesPipe).RunAsClient(new PipeStreamImpersonationWorker(() => { sid.SetResult(System.Security.Principal.WindowsIdentity.GetCurrent().User.Value); }));
+            serverPipe.RunAsClient(new PipeStreamImpersonationWorker(() => { sid.SetResult(System.Security.Principal.WindowsIdentity.GetCurrent().User.Value); }));
 
             // Waits at most 10 seconds, but reading Result below still blocks until the task
             // completes.
             sid.Task.Wait(TimeSpan.FromSeconds(10));
 
-            ImpersonationUserName = ((NamedPipeServerStream)processesPipe).GetImpersonationUserName();
+            ImpersonationUserName = serverPipe.GetImpersonationUserName();
             ClientIdentity = sid.Task.Result;
         }
     }

@@ -6,7 +6,7 @@ using System.Net.Sockets;
 using System.Reactive.Linq;
 
 /// <summary>
-/// The addresses of remote servers: those published on DefaultScheduler.Messages, and those that
+/// The addresses of remote servers: those published on RemoteAddressHub.Messages, and those that
 /// answer an SSDP search, repeated while someone watches.
 /// </summary>
 internal sealed class DeviceWatcher : IDeviceWatcher
@@ -31,7 +31,7 @@ internal sealed class DeviceWatcher : IDeviceWatcher
             })
             .Concat(Observable.Timer(SearchPause).IgnoreElements().Select(_ => (PipeMessage)null))
             .Repeat();
-        return DefaultScheduler.Messages.Merge(found);
+        return RemoteAddressHub.Messages.Merge(found);
     }
 
     /// <summary>
@@ -43,14 +43,14 @@ internal sealed class DeviceWatcher : IDeviceWatcher
 /// <summary>
 /// This machine's unicast IPv4 addresses, loopback included.
 /// </summary>
-internal sealed class LocalAddressSource : IPackageSource
+internal sealed class LocalAddressSource : IUnicastAddressSource
 {
-    public IEnumerable<PathSettings> UnicastAddresses()
+    public IEnumerable<UnicastAddress> UnicastAddresses()
     {
         return NetworkInterface.GetAllNetworkInterfaces()
             .SelectMany(adapter => adapter.GetIPProperties().UnicastAddresses)
             .Where(unicast => unicast.Address.AddressFamily == AddressFamily.InterNetwork)
-            .Select(unicast => new PathSettings(unicast.Address.ToString()))
+            .Select(unicast => new UnicastAddress(unicast.Address.ToString()))
             .ToList();
     }
 }

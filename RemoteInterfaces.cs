@@ -6,18 +6,19 @@ using Quobject.SocketIoClientDotNet.Client;
 internal interface IRemoteService
 {
     /// <summary>
-    /// target names the peer that receives the package; the async overload instead reports whether
-    /// the run succeeded.
+    /// file is the downloaded package that is kept; the async overload downloads it first and
+    /// reports whether that succeeded.
     /// </summary>
-    void RunTestPackage(TestPackage package, string target);
-    void SetResult(bool result);
+    void RunTestPackage(TestPackage package, string file);
+    void SetResult(bool relaunch);
     Task<bool> RunTestPackageAsync(TestPackage package);
     Task<bool> LockDownBrowserAsync(LockDownBrowserMsg message);
-    Task<bool> SendSecondaryInfoAsync(SecondaryRemoteInfoMsg message, string target);
+    Task<bool> SendSecondaryInfoAsync(SecondaryRemoteInfoMsg message, string address);
     void SendMessageText(string message);
     void SendMessage(ISocketSubscription session);
     /// <summary>
-    /// Connect and Disconnect govern the socket that every send method uses.
+    /// Connect keeps the remote address that packages are downloaded from; Disconnect forgets it
+    /// and clears the kept package.
     /// </summary>
     void Connect(string url);
     void Disconnect();

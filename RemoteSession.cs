@@ -200,9 +200,9 @@ internal sealed class RemoteSession : IRemoteSession
     public void PublishOutputLines(string text)
     {
         // Each split line goes out as its own pipe message.
-        foreach (var remote in DefaultScheduler.SplitLines(text))
+        foreach (var remote in RemoteAddressHub.SplitLines(text))
         {
-            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = remote });
+            RemoteAddressHub.Messages.OnNext(new PipeMessage { Payload = remote });
         }
     }
 

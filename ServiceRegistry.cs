@@ -63,7 +63,7 @@ internal sealed class ServiceRegistry : ContainerRegistry
         registry.For<ConnectionCoordinator>().Singleton();
         registry.For<IDiscoveryStream>().Use<SsdpDeviceDiscovery>().Singleton();
         registry.For<IDeviceWatcher>().Use<DeviceWatcher>().Singleton();
-        registry.For<IPackageSource>().Use<LocalAddressSource>().Singleton();
+        registry.For<IUnicastAddressSource>().Use<LocalAddressSource>().Singleton();
     }
 
     public override IDisposable Bootstrap(IContainer container, bool quiet, bool standalone)

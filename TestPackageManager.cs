@@ -255,9 +255,9 @@ internal sealed class TestPackageManager : IRemoteService
     {
         // Raises one discovery event per resolved host, so a name with several addresses yields
         // several events.
-        foreach (var host in DefaultScheduler.SplitLines(address))
+        foreach (var host in RemoteAddressHub.SplitLines(address))
         {
-            DefaultScheduler.Messages.OnNext(new PipeMessage { Payload = host });
+            RemoteAddressHub.Messages.OnNext(new PipeMessage { Payload = host });
         }
     }
 

@@ -147,7 +147,7 @@ public class RemoteClientTests : DataFolderTest
         var states = new ConcurrentQueue<PairingState>();
         var published = new ConcurrentQueue<string>();
         using (var container = NewContainer(discovered ? null : server.Url))
-        using (DefaultScheduler.Messages.Subscribe(m => published.Enqueue(m.Payload)))
+        using (RemoteAddressHub.Messages.Subscribe(m => published.Enqueue(m.Payload)))
         using (var coordinator = container.GetInstance<ConnectionCoordinator>())
         using (coordinator.RemoteClientState.Subscribe(states.Enqueue))
         {

@@ -123,8 +123,8 @@ public class RemoteSessionTests : DataFolderTest
     [Fact]
     public void SplitLines_SplitsAddressLists_ResolveLinesDropsThisMachine()
     {
-        Assert.Equal(new[] { "a:1", "b", "http://c/", "d" }, DefaultScheduler.SplitLines(" a:1,b;\r\nhttp://c/\t d ;"));
+        Assert.Equal(new[] { "a:1", "b", "http://c/", "d" }, RemoteAddressHub.SplitLines(" a:1,b;\r\nhttp://c/\t d ;"));
         Assert.Equal(new[] { "remote-host:3400", "http://remote.example/" },
-            DefaultScheduler.ResolveLines("remote-host:3400, localhost:3400; http://LOCALHOST/ 127.0.0.1\nhttp://127.0.0.1:3400/ http://remote.example/", new LocalAddressSource()));
+            RemoteAddressHub.ResolveLines("remote-host:3400, localhost:3400; http://LOCALHOST/ 127.0.0.1\nhttp://127.0.0.1:3400/ http://remote.example/", new LocalAddressSource()));
     }
 }

@@ -8,9 +8,9 @@ using System.Reactive.Subjects;
 /// <summary>
 /// One unicast address of this machine.
 /// </summary>
-internal sealed class PathSettings
+internal sealed class UnicastAddress
 {
-    public PathSettings(string address)
+    public UnicastAddress(string address)
     {
         Address = address;
     }
@@ -18,7 +18,7 @@ internal sealed class PathSettings
     public string Address { get; }
 }
 
-internal static class DefaultScheduler
+internal static class RemoteAddressHub
 {
     public static readonly Subject<PipeMessage> Messages = new Subject<PipeMessage>();
 
@@ -46,7 +46,7 @@ internal static class DefaultScheduler
     /// The addresses in the text that name another machine: a line whose host ("host",
     /// "host:port" or the host of a URL) is localhost or one of this machine's addresses is dropped.
     /// </summary>
-    public static IEnumerable<string> ResolveLines(string text, IPackageSource source)
+    public static IEnumerable<string> ResolveLines(string text, IUnicastAddressSource source)
     {
         var own = new HashSet<string>(source.UnicastAddresses().Select(a => a.Address), StringComparer.OrdinalIgnoreCase) { "localhost" };
         return SplitLines(text)
