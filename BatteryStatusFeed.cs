@@ -9,7 +9,7 @@ internal sealed class BatteryStatusFeed : FeedBase
     public BatteryStatusFeed(IBatteryMonitor source)
     {
         if (source == null)
-            throw new ArgumentNullException("IBatteryManager");
+            throw new ArgumentNullException(nameof(source));
 
         this.source = source;
         // Subscribes in the constructor, so every battery change from this point is pushed to

@@ -10,7 +10,7 @@ internal sealed class KeyboardLayoutFeed : FeedBase
     public KeyboardLayoutFeed(IDelegateInvoker invoker, IStringEvents layoutEvents)
     {
         if (layoutEvents == null)
-            throw new ArgumentNullException("IClipboardManager");
+            throw new ArgumentNullException(nameof(layoutEvents));
 
         this.invoker = invoker;
         source = layoutEvents;
@@ -26,7 +26,7 @@ internal sealed class KeyboardLayoutFeed : FeedBase
 
     protected override IReadOnlyDictionary<string, FeedBase.ServiceHandler> GetValueMap()
     {
-        // A new map is built on each call; the format-taking entries take their argument from the
+        // A new map is built on each call; the id-taking entries take their argument from the
         // caller.
         return new Dictionary<string, FeedBase.ServiceHandler>()
         {
@@ -48,9 +48,9 @@ internal sealed class KeyboardLayoutFeed : FeedBase
         return source.GetLayouts();
     }
 
-    private KeyboardLayout Content(string format)
+    private KeyboardLayout Content(string layoutId)
     {
-        return source.GetLayout(format);
+        return source.GetLayout(layoutId);
     }
 
     private string ContentRaw()
@@ -58,10 +58,10 @@ internal sealed class KeyboardLayoutFeed : FeedBase
         return source.GetCurrentLayoutId();
     }
 
-    private bool Exists(string format)
+    private bool Exists(string layoutId)
     {
         // Unlike the other entries, Exists runs through the invoker, and its result is cast back
         // to bool.
-        return (bool)invoker.InvokeDelegate(new Func<bool>(() => source.ActivateLayout(format)));
+        return (bool)invoker.InvokeDelegate(new Func<bool>(() => source.ActivateLayout(layoutId)));
     }
 }
