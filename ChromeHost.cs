@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Reactive.Linq;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using SelmeNex.Domain.Interfaces;
 
@@ -15,7 +18,7 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 
 	private EventHandler stopped;
 
-	private readonly global::System.Collections.Generic.Dictionary<string, IApiHandler> handlers = new global::System.Collections.Generic.Dictionary<string, IApiHandler>();
+	private readonly Dictionary<string, IApiHandler> handlers = new Dictionary<string, IApiHandler>();
 
 	public ChromeHost(IBrowserWindow browser)
 	{
@@ -25,7 +28,7 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 	/// <summary>
 	/// Singleline lets "." match newlines, so multi-line API strings still match.
 	/// </summary>
-	private static readonly global::System.Text.RegularExpressions.Regex ApiPattern = new global::System.Text.RegularExpressions.Regex(ResourceStrings2.awt(1517534149), global::System.Text.RegularExpressions.RegexOptions.Compiled | global::System.Text.RegularExpressions.RegexOptions.Singleline);
+	private static readonly Regex ApiPattern = new Regex(ResourceStrings2.awt(1517534149), RegexOptions.Compiled | RegexOptions.Singleline);
 
 	public void RegisterApi(IBrowserBridge bridge)
 	{
@@ -46,8 +49,8 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		do
 		{
 			expectedHandlers = currentHandlers;
-			EventHandler value = (EventHandler)global::System.Delegate.Combine(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
+			EventHandler value = (EventHandler)Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
 		}
 		while (currentHandlers != expectedHandlers);
 	}
@@ -59,8 +62,8 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		do
 		{
 			expectedHandlers = currentHandlers;
-			EventHandler value = (EventHandler)global::System.Delegate.Remove(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
+			EventHandler value = (EventHandler)Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange<EventHandler>(ref this.started, value, expectedHandlers);
 		}
 		while (currentHandlers != expectedHandlers);
 	}
@@ -72,8 +75,8 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		do
 		{
 			expectedHandlers = currentHandlers;
-			EventHandler value = (EventHandler)global::System.Delegate.Combine(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
+			EventHandler value = (EventHandler)Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
 		}
 		while (currentHandlers != expectedHandlers);
 	}
@@ -85,13 +88,13 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		do
 		{
 			expectedHandlers = currentHandlers;
-			EventHandler value = (EventHandler)global::System.Delegate.Remove(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
+			EventHandler value = (EventHandler)Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange<EventHandler>(ref this.stopped, value, expectedHandlers);
 		}
 		while (currentHandlers != expectedHandlers);
 	}
 
-	public global::System.IObservable<string> MessageStream()
+	public IObservable<string> MessageStream()
 	{
 		return this.browser.MessageStream();
 	}
@@ -110,7 +113,7 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		{
 			return control.Invoke(method);
 		}
-		return method.DynamicInvoke(global::System.Array.Empty<object>());
+		return method.DynamicInvoke(Array.Empty<object>());
 	}
 
 	public void Reload()
@@ -123,24 +126,24 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		this.browser.SetFlag(enabled);
 	}
 
-	public global::System.IObservable<string> ObserveApi(string text)
+	public IObservable<string> ObserveApi(string text)
 	{
 		// The text is sent once the caller subscribes, after the stream is watched, so the reply that
 		// follows it is the first message and completes the sequence.
 		return Observable.Create<string>(observer =>
 		{
-			global::System.IDisposable subscription = Observable.FirstAsync(this.browser.MessageStream()).Subscribe(observer);
+			IDisposable subscription = Observable.FirstAsync(this.browser.MessageStream()).Subscribe(observer);
 			this.browser.SendText(text);
 			return subscription;
 		});
 	}
 
-	public global::System.IObservable<string> ObserveEvents()
+	public IObservable<string> ObserveEvents()
 	{
 		return this.browser.GetValues();
 	}
 
-	public global::System.IObservable<bool> ObserveState()
+	public IObservable<bool> ObserveState()
 	{
 		return this.browser.ObserveState();
 	}
@@ -189,26 +192,26 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		this.stopped?.Invoke(this, EventArgs.Empty);
 	}
 
-	public global::System.Threading.Tasks.Task<string> CallApiAsync(string api, string argsJson)
+	public Task<string> CallApiAsync(string api, string argsJson)
 	{
 		// A null api is matched as an empty string, so it yields a faulted task instead of a
 		// NullReferenceException.
-		global::System.Text.RegularExpressions.Match match = ChromeHost.ApiPattern.Match(api ?? string.Empty);
+		Match match = ChromeHost.ApiPattern.Match(api ?? string.Empty);
 		if (!match.Success)
 		{
 			// Routing failures come back as faulted tasks, not thrown exceptions, so callers only
 			// see them when they await or read Result.
-			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533778) + api + ResourceStrings2.awt(1517525529)));
+			return Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533778) + api + ResourceStrings2.awt(1517525529)));
 		}
 		string apiName = match.Groups[ResourceStrings2.awt(1517533816)].Value;
 		string methodName = match.Groups[ResourceStrings2.awt(1517533802)].Value;
 		if (!this.handlers.TryGetValue(apiName, out var handler))
 		{
-			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533864)));
+			return Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533864)));
 		}
 		if (!handler.HasApi(methodName))
 		{
-			return global::System.Threading.Tasks.Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533890) + methodName + ResourceStrings2.awt(1517525529)));
+			return Task.FromException<string>(new Exception(ResourceStrings2.awt(1517533855) + api + ResourceStrings2.awt(1517533885) + apiName + ResourceStrings2.awt(1517533890) + methodName + ResourceStrings2.awt(1517525529)));
 		}
 		return handler.InvokeApiAsync(methodName, argsJson);
 	}

@@ -37,23 +37,23 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 
 	private EventHandler<string> layoutChanged;
 
-	[global::System.Runtime.InteropServices.DllImport("kernel32.dll", EntryPoint = "GetCurrentThreadId")]
+	[DllImport("kernel32.dll", EntryPoint = "GetCurrentThreadId")]
 	private static extern uint GetCurrentThreadId();
 
-	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutList", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	public static extern int GetKeyboardLayoutList(int bufferSize, [global::System.Runtime.InteropServices.Out][global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.LPArray)] global::System.IntPtr[] layoutHandles);
+	[DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutList", ExactSpelling = true, CharSet = CharSet.Auto)]
+	public static extern int GetKeyboardLayoutList(int bufferSize, [Out][MarshalAs(UnmanagedType.LPArray)] IntPtr[] layoutHandles);
 
-	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayout", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	private static extern global::System.IntPtr GetKeyboardLayout(int layoutThreadId);
+	[DllImport("user32.dll", EntryPoint = "GetKeyboardLayout", ExactSpelling = true, CharSet = CharSet.Auto)]
+	private static extern IntPtr GetKeyboardLayout(int layoutThreadId);
 
-	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "ActivateKeyboardLayout", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Auto)]
-	private static extern global::System.IntPtr ActivateKeyboardLayout(global::System.IntPtr layoutHandle, int activationFlags);
+	[DllImport("user32.dll", EntryPoint = "ActivateKeyboardLayout", ExactSpelling = true, CharSet = CharSet.Auto)]
+	private static extern IntPtr ActivateKeyboardLayout(IntPtr layoutHandle, int activationFlags);
 
-	[global::System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutName")]
-	private static extern bool GetKeyboardLayoutName([global::System.Runtime.InteropServices.Out] global::System.Text.StringBuilder layoutNameBuffer);
+	[DllImport("user32.dll", EntryPoint = "GetKeyboardLayoutName")]
+	private static extern bool GetKeyboardLayoutName([Out] StringBuilder layoutNameBuffer);
 
-	[global::System.Runtime.InteropServices.DllImport("shlwapi.dll", EntryPoint = "SHLoadIndirectString", ExactSpelling = true, CharSet = global::System.Runtime.InteropServices.CharSet.Unicode)]
-	private static extern uint SHLoadIndirectString(string indirectSource, global::System.Text.StringBuilder outputBuffer, uint outputSize, global::System.IntPtr reserved);
+	[DllImport("shlwapi.dll", EntryPoint = "SHLoadIndirectString", ExactSpelling = true, CharSet = CharSet.Unicode)]
+	private static extern uint SHLoadIndirectString(string indirectSource, StringBuilder outputBuffer, uint outputSize, IntPtr reserved);
 
 	public void AddStringHandler(EventHandler<string> handler)
 	{
@@ -63,8 +63,8 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		while (true)
 		{
 			EventHandler<string> expectedHandlers = currentHandlers;
-			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Combine(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
+			EventHandler<string> value = (EventHandler<string>)Delegate.Combine(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
 			if ((object)currentHandlers == expectedHandlers)
 			{
 				break;
@@ -78,8 +78,8 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		while (true)
 		{
 			EventHandler<string> expectedHandlers = currentHandlers;
-			EventHandler<string> value = (EventHandler<string>)global::System.Delegate.Remove(expectedHandlers, handler);
-			currentHandlers = global::System.Threading.Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
+			EventHandler<string> value = (EventHandler<string>)Delegate.Remove(expectedHandlers, handler);
+			currentHandlers = Interlocked.CompareExchange(ref layoutChanged, value, expectedHandlers);
 			if ((object)currentHandlers == expectedHandlers)
 			{
 				break;
@@ -104,7 +104,7 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 
 	public bool ActivateLayout(string id)
 	{
-		return ActivateKeyboardLayout(ParseLayoutHandle(FindLayout(id).Id), 0) != global::System.IntPtr.Zero;
+		return ActivateKeyboardLayout(ParseLayoutHandle(FindLayout(id).Id), 0) != IntPtr.Zero;
 	}
 
 	public KeyboardLayoutCatalog()
@@ -161,11 +161,11 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		// The first call, with size zero, only returns the count; the second fills an array of
 		// that size.
 		int count = GetKeyboardLayoutList(0, null);
-		global::System.IntPtr[] handles = new global::System.IntPtr[count];
+		IntPtr[] handles = new IntPtr[count];
 		GetKeyboardLayoutList(count, handles);
 		// Zero handles are dropped and duplicates removed, so each installed layout is read once.
-		foreach (global::System.IntPtr handle in (from keyboard in handles
-			where keyboard != global::System.IntPtr.Zero
+		foreach (IntPtr handle in (from keyboard in handles
+			where keyboard != IntPtr.Zero
 			select keyboard).Distinct().ToList())
 		{
 			// A layout is skipped when its ID cannot be read or has no entry in layoutNames, so
@@ -184,13 +184,13 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		}
 	}
 
-	private static bool TryReadLayoutId(global::System.IntPtr handle, out int layoutId)
+	private static bool TryReadLayoutId(IntPtr handle, out int layoutId)
 	{
 		layoutId = 0;
 		// GetKeyboardLayoutName reports only the active layout, so each handle is made active for
 		// a moment; the finally block puts back the layout that was active before.
-		global::System.IntPtr intPtr = ActivateKeyboardLayout(handle, 0);
-		if (intPtr == global::System.IntPtr.Zero)
+		IntPtr intPtr = ActivateKeyboardLayout(handle, 0);
+		if (intPtr == IntPtr.Zero)
 		{
 			return false;
 		}
@@ -202,7 +202,7 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 				return false;
 			}
 			// The name is parsed as hex, so "00000409" gives 1033.
-			return int.TryParse(stringBuilder.ToString(), NumberStyles.HexNumber, global::System.Globalization.CultureInfo.InvariantCulture, out layoutId);
+			return int.TryParse(stringBuilder.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out layoutId);
 		}
 		finally
 		{
@@ -210,7 +210,7 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		}
 	}
 
-	private static bool TryGetCulture(global::System.IntPtr handle, out CultureInfo culture)
+	private static bool TryGetCulture(IntPtr handle, out CultureInfo culture)
 	{
 		try
 		{
@@ -240,7 +240,7 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 	{
 		// Letters and spaces are kept, the text is split into words, and words in
 		// ignoredLayoutNames are dropped, compared without regard to case.
-		string[] array = new string(name.Where((char c) => char.IsLetter(c) || c == ' ').ToArray()).Split(new char[1] { ' ' }, global::System.StringSplitOptions.RemoveEmptyEntries).Where((string s) => !ignoredLayoutNames.Contains(s)).Select((string s) => s)
+		string[] array = new string(name.Where((char c) => char.IsLetter(c) || c == ' ').ToArray()).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where((string s) => !ignoredLayoutNames.Contains(s)).Select((string s) => s)
 			.ToArray();
 		switch (array.Length)
 		{
@@ -261,16 +261,16 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		}
 	}
 
-	private static string FormatLayoutHandle(global::System.IntPtr handle)
+	private static string FormatLayoutHandle(IntPtr handle)
 	{
 		return string.Format(ResourceStrings2.awt(1517531557), (int)handle);
 	}
 
-	private static global::System.IntPtr ParseLayoutHandle(string id)
+	private static IntPtr ParseLayoutHandle(string id)
 	{
 		// An id is parsed as hex into a handle, the inverse of what EnumerateLayouts produces with
 		// the "X8" format.
-		return new global::System.IntPtr(int.Parse(id, global::System.Globalization.NumberStyles.HexNumber));
+		return new IntPtr(int.Parse(id, NumberStyles.HexNumber));
 	}
 
 	private Task StartWatcher()
