@@ -33,7 +33,7 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 
 	private readonly KeyboardLayout[] layouts;
 
-	private readonly Dictionary<string, KeyboardLayout> layoutsByName;
+	private readonly Dictionary<string, KeyboardLayout> layoutsById;
 
 	private EventHandler<string> layoutChanged;
 
@@ -115,15 +115,15 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		layouts = EnumerateLayouts().ToArray();
 		// The keys are upper-cased, but FindLayout looks up the id exactly as given, so callers
 		// must pass upper-case hex.
-		layoutsByName = layouts.ToDictionary((KeyboardLayout arg) => arg.Id.ToUpperInvariant());
+		layoutsById = layouts.ToDictionary((KeyboardLayout arg) => arg.Id.ToUpperInvariant());
 		cancellationSource = new CancellationTokenSource();
-		// The watcher starts only after layouts and layoutsByName are built.
+		// The watcher starts only after layouts and layoutsById are built.
 		watcherTask = Task.Run(StartWatcher);
 	}
 
 	private KeyboardLayout FindLayout(string id)
 	{
-		if (!layoutsByName.TryGetValue(id, out var value))
+		if (!layoutsById.TryGetValue(id, out var value))
 		{
 			throw new ArgumentOutOfRangeException(ResourceStrings2.awt(1517529158), ResourceStrings2.awt(1517529165) + id + ResourceStrings2.awt(1517533864));
 		}
@@ -189,24 +189,24 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 		layoutId = 0;
 		// GetKeyboardLayoutName reports only the active layout, so each handle is made active for
 		// a moment; the finally block puts back the layout that was active before.
-		IntPtr intPtr = ActivateKeyboardLayout(handle, 0);
-		if (intPtr == IntPtr.Zero)
+		IntPtr previousLayout = ActivateKeyboardLayout(handle, 0);
+		if (previousLayout == IntPtr.Zero)
 		{
 			return false;
 		}
 		try
 		{
-			StringBuilder stringBuilder = new StringBuilder();
-			if (!GetKeyboardLayoutName(stringBuilder))
+			StringBuilder layoutName = new StringBuilder();
+			if (!GetKeyboardLayoutName(layoutName))
 			{
 				return false;
 			}
 			// The name is parsed as hex, so "00000409" gives 1033.
-			return int.TryParse(stringBuilder.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out layoutId);
+			return int.TryParse(layoutName.ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out layoutId);
 		}
 		finally
 		{
-			ActivateKeyboardLayout(intPtr, 0);
+			ActivateKeyboardLayout(previousLayout, 0);
 		}
 	}
 
@@ -240,24 +240,24 @@ internal sealed class KeyboardLayoutCatalog : IDisposable, IStringEvents
 	{
 		// Letters and spaces are kept, the text is split into words, and words in
 		// ignoredLayoutNames are dropped, compared without regard to case.
-		string[] array = new string(name.Where((char c) => char.IsLetter(c) || c == ' ').ToArray()).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where((string s) => !ignoredLayoutNames.Contains(s)).Select((string s) => s)
+		string[] nameWords = new string(name.Where((char c) => char.IsLetter(c) || c == ' ').ToArray()).Split(new char[1] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Where((string s) => !ignoredLayoutNames.Contains(s))
 			.ToArray();
-		switch (array.Length)
+		switch (nameWords.Length)
 		{
 		case 0:
 			return string.Empty;
 		case 1:
-			return new string(array[0].Take(3).ToArray());
+			return new string(nameWords[0].Take(3).ToArray());
 		// With two words the code takes two letters from the first and fills up to three from the
 		// second, so "Swiss German" gives "SwG".
 		case 2:
 		{
-			string text = new string(array[0].Take(2).ToArray());
-			return text + new string(array[1].Take(3 - text.Length).ToArray());
+			string text = new string(nameWords[0].Take(2).ToArray());
+			return text + new string(nameWords[1].Take(3 - text.Length).ToArray());
 		}
 		// With three or more words the code uses the initials of the first three.
 		default:
-			return new string(array.Take(3).Select((string s) => s[0]).ToArray());
+			return new string(nameWords.Take(3).Select((string s) => s[0]).ToArray());
 		}
 	}
 
