@@ -150,7 +150,7 @@ internal static class Log
     {
         // A long message keeps only its first and last 250 characters, e.g. a 6000-char message
         // logs chars 0-249 and 5750-5999.
-        if (message.Length <= 5000) return message;
+        if (message.Length <= TruncatedString.MaxLength) return message;
         return $"Message logged exceeds 5000 characters {message.Length} which is too large to log. First 250 Chars : {message.Substring(0, 250)}, Last 250 Chars {message.Substring(message.Length - 250, 250)}";
     }
 
