@@ -34,7 +34,7 @@ internal sealed class ApiHostFactory : IApiHostFactory
         var host = new ChromeHost(browserFactory.CreateBrowser(url, title, requestHandler));
         var page = new BrowserHost(host);
         host.RegisterApi(page);
-        host.SendRequest(page);
+        host.RegisterHost(page);
         host.RegisterHandler(new AppSettingsService(appConfig, versionInfo, downloader, kioskFlag));
         host.RegisterHandler(new BatteryStatusFeed(batteryMonitor));
         try

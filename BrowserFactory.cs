@@ -34,7 +34,7 @@ internal sealed class BrowserWindow : Form, IBrowserWindow, IForm
         Controls.Add(browser);
     }
 
-    public void SendMessage(IBrowserHost host) => browser.RegisterJsObject("host", host);
+    public void RegisterHost(IBrowserHost host) => browser.RegisterJsObject("host", host);
 
     public void SetFlag(bool flag) => browser.Enabled = flag;
 

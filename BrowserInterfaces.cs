@@ -6,9 +6,9 @@ using SelmeNex.Domain.Interfaces;
 internal interface IBrowserWindow
 {
     /// <summary>
-    /// Sends through the given browser host.
+    /// Registers the page's object on the browser.
     /// </summary>
-    void SendMessage(IBrowserHost host);
+    void RegisterHost(IBrowserHost host);
     void SetFlag(bool flag);
     void SendText(string text);
     void SetValue(string value);

@@ -35,9 +35,9 @@ internal sealed class ChromeHost : IApiHost, IDelegateInvoker
 		this.bridge = bridge;
 	}
 
-	public void SendRequest(IBrowserHost message)
+	public void RegisterHost(IBrowserHost host)
 	{
-		this.browser.SendMessage(message);
+		this.browser.RegisterHost(host);
 	}
 
 	public void AddStartedListener(EventHandler handler)

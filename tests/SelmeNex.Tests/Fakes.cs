@@ -13,7 +13,7 @@ using CefSharp;
 internal sealed class NoBrowser : IBrowserWindow
 {
     private readonly Subject<string> messages = new Subject<string>();
-    public void SendMessage(IBrowserHost host) { }
+    public void RegisterHost(IBrowserHost host) { }
     public void SetFlag(bool flag) { }
     public void SendText(string text) => messages.OnNext("reply to " + text);
     public void SetValue(string value) { }
